@@ -1,0 +1,586 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using System.Data;
+
+namespace renrabex
+{
+    class zaltadex
+    {
+        private dbbase.odbcdb aa = new dbbase.odbcdb("DSN=pathnet;UID=pathnet;PWD=your_password", "", "");
+        private static IniFiles f = new IniFiles("sz.ini");
+        public void dybg(string zyh,string ysgh,string ysmc)
+        {
+            // The current time is read from the database server rather than the local clock, so
+            // cut-off dates and print stamps follow the server's clock.
+            DataTable bccsrq = aa.GetDataTable("select convert(datetime,getdate(),120) as time", "Time");
+            DateTime ddd2 = Convert.ToDateTime(bccsrq.Rows[0][0].ToString());
+
+            DateTime dd2 = ddd2;
+            // A second read of the server time. If it fails, the first reading is kept, so dd2
+            // always holds a value.
+            try
+            {
+                dd2 = Convert.ToDateTime(aa.GetDataTable("select getdate()", "time").Rows[0][0].ToString());
+            }
+            catch
+            {
+                dd2 = ddd2;
+            }
+            // The sdrq setting (default 40) gives the look-back in days. Only records with F_sdrq
+            // on or after today minus that many days are fetched. With 40 and a server date of day
+            // 100, records from day 60 onward qualify.
+            int sdrqdy1 = f.ReadInteger("DYBG", "sdrq", 40);//收到数日时间前的病人不打印
+            string sqljs1 = "";
+            // Single quotes in the admission number are doubled so the value stays inside the SQL
+            // string literal.
+            sqljs1 = "select * from t_jcxx where F_zyh='" + zyh.Replace("'", "''") + "' and F_brlb='住院' and F_sdrq>='" + ddd2.AddDays(-sdrqdy1).ToString("yyyy-MM-dd") + "'";
+            DataTable jsjl1 = aa.GetDataTable(sqljs1, "brxx");
+
+            // No matching inpatient record in the window means nothing is printed and the warning
+            // is both shown and logged.
+            if (jsjl1.Rows.Count < 1)
+            {
+                messagebox mgg = new messagebox("警告", zyh + " 无此病人信息！", 5);
+                mgg.ShowDialog();
+                log.WriteMyLog(zyh + " 无此病人信息！");
+                return;
+            }
+            DataTable jsjl2 = new DataTable();
+            string getmes="";
+            string getmes1 = "";
+            string getmes2 = "";
+            string yl7;
+            log.WriteMyLog(jsjl1.Rows.Count.ToString());
+            for (int ii = 0; ii < jsjl1.Rows.Count; ii++)
+            {
+
+                int bgdy = f.ReadInteger("dybg", "fwt", 0);//发布打印
+                yl7 = jsjl1.Rows[ii]["F_YL7"].ToString().Trim();
+                log.WriteMyLog(jsjl1.Rows[ii]["F_bgzt"].ToString().Trim() + " " + jsjl1.Rows[ii]["F_spare5"].ToString().Trim());
+                // Anything not in the 已审核 state goes only to the unreleased list (getmes1) and is
+                // never printed.
+                if (jsjl1.Rows[ii]["F_bgzt"].ToString().Trim() != "已审核")
+                {
+                    if (getmes1 == "")
+                    {
+                        getmes1 = "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                    }
+                    else
+                    {
+                        getmes1 = getmes1 + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                    }
+                    log.WriteMyLog(ii.ToString() + " 2 " + getmes1);
+                }
+                else
+                {
+                    DateTime sdrq = dd2;
+
+                    string str2 = jsjl1.Rows[ii]["F_spare5"].ToString().Trim();
+                    try
+                    {
+                        // A value shorter than 15 characters keeps only its first 10 (the date
+                        // part), so time of day is dropped. A 12-character value keeps its first
+                        // 10. Under 10 characters, Substring throws and the catch runs.
+                        if (str2.Length < 15)
+                        {
+                            str2 = str2.Substring(0, 10);
+                            sdrq = Convert.ToDateTime(str2);
+                        }
+                        else
+                        {
+                            sdrq = Convert.ToDateTime(str2);
+                        }
+                    }
+                    catch
+                    {
+                        // An unparsable or too-short F_spare5 counts as two days before now. With
+                        // the default bgsj of 60 minutes, such a report lands in the unreleased
+                        // list.
+                        sdrq = dd2.AddDays(-2);
+                    }
+                    int bgdy1 = f.ReadInteger("DYBG", "bgsj", 60);
+                    // bgsj (default 60) is in minutes. If F_spare5 plus that many minutes is at or
+                    // before the server time, the report is listed under 未正式发布. Only reports
+                    // inside that window reach the print branch. With bgsj 60, a report stamped 30
+                    // minutes ago prints, and one stamped 90 minutes ago is listed.
+                    if (sdrq.AddMinutes(bgdy1) <= dd2)
+                    {
+                        if (getmes1 == "")
+                        {
+                            getmes1 = "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        }
+                        else
+                        {
+                            getmes1 = getmes1 + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        }
+                    }
+                    else
+                    {
+                        log.WriteMyLog("打印报告");
+                        pathnetdyblh.mdpdf nn = new pathnetdyblh.mdpdf();
+                        nn.printtsdy(jsjl1.Rows[ii]["F_blh"].ToString(), "门诊-0图.frf", "", "");
+
+                        // After printing, "住院,是,<yyyyMMddHHmmss>;" is appended to F_yl7 using the
+                        // first server-time reading. The record stays in the query results
+                        // afterwards. In this method F_yl7 is read into yl7 but does not decide
+                        // whether a report prints.
+                        aa.ExecuteSQL("update T_jcxx set F_yl7=rtrim(F_yl7)+'住院,是," + ddd2.ToString("yyyyMMddHHmmss") + ";' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'");
+                        if (getmes2 == "")
+                        {
+                            getmes2 = "病理号" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        }
+                        else
+                        {
+                            getmes2 = getmes2 + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        }
+
+                        log.WriteMyLog(ii.ToString() + " 3 " + getmes2);
+                    }
+                }
+
+                //60左右判断该病人补充报告是的状态，和主报告一样，打印
+                jsjl2 = aa.GetDataTable("select * from T_bcbg where F_blh ='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'", "bcbg");
+                for (int jj = 0; jj < jsjl2.Rows.Count; jj++)
+                {
+                    if (jsjl2.Rows[jj]["F_bc_bgzt"].ToString().Trim() != "已审核")
+                    {
+                        if (getmes1 == "")
+                        {
+                            // Supplement messages use the F_blk column, while main-report messages
+                            // use F_blh.
+                            getmes1 = "病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                        }
+                        else
+                        {
+                            getmes1 = getmes1 + "、病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                        }
+                        log.WriteMyLog(jj.ToString() + " bc2 " + getmes1);
+                        continue;
+                    }
+                    DateTime sdrq4 = dd2;
+                    string sdrq41 = jsjl2.Rows[jj]["F_bc_spare5"].ToString().Trim();
+                    try
+                    {
+                        if (sdrq41.Length < 15)
+                        {
+                            sdrq41 = sdrq41.Substring(0, 10);
+                            sdrq4 = Convert.ToDateTime(sdrq41);
+                        }
+                        else
+                        {
+                            sdrq4 = Convert.ToDateTime(sdrq41);
+                        }
+                    }
+                    catch
+                    {
+                        // Unlike the main report, an unparsable supplement time falls back to now
+                        // itself. With any positive bgsj, now plus bgsj is after now, so such a
+                        // supplement goes to printing.
+                        sdrq4 = dd2;
+                    }
+                    // Same bgsj key as the main report but with a default of 1 minute, so the two
+                    // defaults differ when the key is absent.
+                    int bgdy21 = f.ReadInteger("DYBG", "bgsj", 1);
+                    if (sdrq4.AddMinutes(bgdy21) <= dd2)
+                    {
+                        if (getmes1 == "")
+                        {
+                            getmes1 = "病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                        }
+                        else
+                        {
+                            getmes1 = getmes1 + "、病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                        }
+                        log.WriteMyLog(jj.ToString() + " bc21 " + getmes1);
+                        continue;
+                    }
+                    log.WriteMyLog("打印补充报告");
+                    pathnetdyblh.mdpdf nn1 = new pathnetdyblh.mdpdf();
+                    nn1.printblh(jsjl1.Rows[ii]["F_blh"].ToString(), "", "BC", jsjl2.Rows[jj]["f_bc_BGXH"].ToString().Trim());
+                    // The supplement is marked printed in T_bcbg, and a "BC<sequence>,是,<time>;"
+                    // entry is also appended to the main record's F_yl7.
+                    aa.ExecuteSQL("update T_bcbg set F_bc_dyzt='是' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "' and F_bc_bgxh='" + jsjl2.Rows[jj]["f_bc_BGXH"].ToString().Trim() + "'");
+                    aa.ExecuteSQL("update T_jcxx set F_yl7=rtrim(F_yl7)+'BC" + jsjl2.Rows[jj]["f_bc_BGXH"].ToString().Trim() + ",是," + ddd2.ToString("yyyyMMddHHmmss") + ";' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'");
+                    if (getmes2 == "")
+                    {
+                        getmes2 = "病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                    }
+                    else
+                    {
+                        getmes2 = getmes2 + "、病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                    }
+                    log.WriteMyLog(jj.ToString() + " bc3 " + getmes2);
+
+                }
+
+
+            }
+
+
+
+
+            // getmes is never filled in this method, so its 已打印 line cannot appear here. The
+            // message is built in the order printed, unreleased, printing.
+            string mess = "";
+            if (getmes.Trim() != "")
+            {
+                mess = getmes + "已打印\r\n";
+            }
+            if (getmes1.Trim() != "")
+            {
+                mess = mess + getmes1 + "未正式发布\r\n";
+            }
+            if (getmes2.Trim() != "")
+            {
+                mess = mess + getmes2 + "正在打印\r\n";
+            }
+            if (mess.Trim() != "")
+            {
+                messagebox mg = new messagebox("信息", mess, 5);
+                mg.ShowDialog();
+            }
+            else
+            {
+                messagebox mg1 = new messagebox("信息", "此病人无病理报告！", 5);
+            }
+            // The three lists are logged pipe-separated so empty groups still show as empty
+            // fields.
+            string json = "|" + getmes + "|" + getmes1 + "|" + getmes2 + "|";
+            log.WriteMyLog(json);
+            return;
+
+        }
+
+
+    }
+
+
+
+
+
+
+
+    public class Form1 : Form  //窗口
+    {
+        private string[] qdarg;
+        private System.ComponentModel.IContainer components = null;
+        public IniFiles f = new IniFiles(Application.StartupPath.ToString() + "\\sz.ini");
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(379, 266);
+            this.Name = "Form1";
+            this.Text = "Form1";
+            this.Load += new System.EventHandler(this.Form1_Load);
+            this.ResumeLayout(false);
+        }
+
+        public Form1(string[] args1)
+        {
+            InitializeComponent();
+            qdarg = args1;
+        }
+        private void Form1_Load(object sender, EventArgs e)
+        {
+            // The yymc setting in the zzdy section selects which hospital window opens, compared
+            // case-insensitively after trimming.
+            string yy = f.ReadString("zzdy", "yymc", "");
+            if (yy.ToLower().Trim() == "obnelin")
+            {
+                if(qdarg.Length <= 0)
+                {
+                    frm_obnelin obnelin = new frm_obnelin("", "", "");
+                    obnelin.ShowDialog();
+                    this.Close();
+                }
+                else
+                {
+                    // Only the first startup argument is passed on, as the admission number.
+                    string  zyh = qdarg[0];
+                    frm_obnelin obnelin = new frm_obnelin(zyh, "", "");
+                    obnelin.ShowDialog();
+                    this.Close();
+                }
+            }
+            else if (yy.ToLower().Trim() == "sydedex")
+            {
+                if (qdarg.Length <= 0)
+                {
+                    sydedex sydedex = new sydedex("", "");
+                    sydedex.ShowDialog();
+                    this.Close();
+                }
+                else
+                {
+                    // With any arguments at all, exactly two are required: bwbh first, then ks.
+                    if(qdarg.Length != 2)
+                    {
+                        MessageBox.Show("启动参数设置有问题");
+                        return;
+                    }
+                    string bwbh = qdarg[0];
+                    string ks = qdarg[1];
+                    sydedex fjs = new sydedex(bwbh, ks);
+                    fjs.ShowDialog();
+                    this.Close();
+                }
+                
+            }
+            else
+            {
+                // An unknown yymc only shows the message, and the form stays open.
+                MessageBox.Show("无此医院参数", "提示");
+            }
+        }
+    }
+
+
+
+    class sqlconnect
+    {
+        private static IniFiles f = new IniFiles(Application.StartupPath.ToString() + "\\sz.ini");
+        /// <summary>
+        /// Returns an empty table both for a blank query and on any connection or query error.
+        /// Callers cannot tell those cases from a query with no rows, except through the log.
+        /// </summary>
+        public static DataTable getbrxx(string sqlstr, string DataBase)
+        {
+            DataTable dt1 = new DataTable();
+            if (sqlstr.Trim() == "")
+                return dt1;
+            // The server name from the ini file may carry NUL characters, which are stripped
+            // before building the connection string.
+            string ip = f.ReadString("sqlserver", "Server", "").Replace("\0", "");
+            string connstr = "Data Source="+ip+";Initial Catalog="+ DataBase+ ";User id=pathnet;Password=your_password;";
+            System.Data.SqlClient.SqlConnection sqlconn = new System.Data.SqlClient.SqlConnection(connstr);
+            try
+            {
+                sqlconn.Open();
+                System.Data.SqlClient.SqlDataAdapter dr = new System.Data.SqlClient.SqlDataAdapter(sqlstr, sqlconn);
+                dr.Fill(dt1);
+                sqlconn.Close();
+                dr.Dispose();
+                return dt1;
+            }
+            catch (Exception ee)
+            {
+                sqlconn.Close();
+                log.WriteMyLog("数据库连接失败");
+                return dt1;
+            }
+
+
+        }
+        /// <summary>
+        /// Returns the affected row count, or -1 when opening or executing fails.
+        /// </summary>
+        public static int SqlNonquery(string sqlstr, string DataBase)
+        {
+
+            string ip = f.ReadString("sqlserver", "Server", "").Replace("\0", "");
+            string connstr = "Data Source=" + ip + ";Initial Catalog=" + DataBase + ";User id=pathnet;Password=your_password;";
+            System.Data.SqlClient.SqlConnection sqlconn = new System.Data.SqlClient.SqlConnection(connstr);
+            try
+            {
+
+                sqlconn.Open();
+                System.Data.SqlClient.SqlCommand aa = new System.Data.SqlClient.SqlCommand(sqlstr, sqlconn);
+                int ii = aa.ExecuteNonQuery();
+                sqlconn.Close();
+                aa.Clone();
+                return ii;
+            }
+            catch (Exception ee)
+            {
+                sqlconn.Close();
+                log.WriteMyLog("数据库连接失败");
+                return -1;
+            }
+
+        }
+    }
+    class evtetro
+    {
+        private dbbase.odbcdb aa = new dbbase.odbcdb("DSN=pathnet;UID=pathnet;PWD=your_password", "", "");
+        private static IniFiles f = new IniFiles("sz.ini");
+        public void dybg(string brbh,string brlb)
+        {
+
+            DataTable bccsrq = aa.GetDataTable("select convert(datetime,getdate(),120) as time", "Time");
+            DateTime ddd2 = Convert.ToDateTime(bccsrq.Rows[0][0].ToString());
+
+            DateTime dd2 = ddd2;
+            try
+            {
+                dd2 = Convert.ToDateTime(aa.GetDataTable("select getdate()", "time").Rows[0][0].ToString());
+            }
+            catch
+            {
+                dd2 = ddd2;
+            }
+            int sdrqdy1 = f.ReadInteger("DYBG", "sdrq", 40);//收到数日时间前的病人不打印
+            string sqljs1 = "";
+
+            // An 18-character value is searched as an ID-card number (F_SFZH). Anything else is
+            // searched as a patient number (F_BRBH). Both are limited to 门诊 records.
+            if (brbh.Length == 18)
+            {
+                sqljs1 = "select * from t_jcxx where F_SFZH='" + brbh.Replace("'", "''") + "' and F_brlb='门诊' and F_sdrq>='" + ddd2.AddDays(-sdrqdy1).ToString("yyyy-MM-dd") + "'";
+            }
+            else
+            {
+                sqljs1 = "select * from t_jcxx where F_BRBH='" + brbh.Replace("'", "''") + "' and F_brlb='门诊' and F_sdrq>='" + ddd2.AddDays(-sdrqdy1).ToString("yyyy-MM-dd") + "'";
+            }
+            DataTable jsjl1 = aa.GetDataTable(sqljs1, "brxx");
+
+            if (jsjl1.Rows.Count < 1)
+            {
+                messagebox mgg = new messagebox("警告", brbh + " 无此病人信息！", 5);
+                mgg.ShowDialog();
+                log.WriteMyLog(brbh + " 无此病人信息！");
+                return;
+            }
+            DataTable jsjl2 = new DataTable();
+            string getmes = "";
+            string getmes1 = "";
+            string getmes2 = "";
+
+            log.WriteMyLog(jsjl1.Rows.Count.ToString());
+            for (int ii = 0; ii < jsjl1.Rows.Count; ii++)
+            {
+
+                int bgdy = f.ReadInteger("dybg", "fwt", 0);//发布打印
+                string yl7 = jsjl1.Rows[ii]["F_YL7"].ToString().Trim();
+                // With fwt set to 1, the printed-marker check is bypassed so reports already
+                // printed can print again.
+                if (bgdy == 1)
+                {
+                    yl7 = "";
+                }
+                // Any 门诊 entry already in F_yl7 marks the report as printed. It then goes to the
+                // 已打印 list, and the state and time checks are skipped.
+                if (yl7.IndexOf("门诊") > -1)
+                {
+                    if (getmes == "")
+                    {
+                        getmes = "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "";
+
+                    }
+                    else
+                    {
+                        getmes = getmes + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                    }
+                    log.WriteMyLog(ii.ToString() + " 1 " + getmes);
+                    continue;
+                }
+                log.WriteMyLog(jsjl1.Rows[ii]["F_bgzt"].ToString().Trim() + " " + jsjl1.Rows[ii]["F_spare5"].ToString().Trim());
+                if (jsjl1.Rows[ii]["F_bgzt"].ToString().Trim() != "已审核")
+                {
+                    if (getmes1 == "")
+                    {
+                        getmes1 =  "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                    }
+                    else
+                    {
+                        getmes1 = getmes1 + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                    }
+                    log.WriteMyLog(ii.ToString() + " 2 " + getmes1);
+                    continue;
+                }
+                DateTime sdrq = dd2;
+
+                string str2 = jsjl1.Rows[ii]["F_spare5"].ToString().Trim();
+                try
+                {
+                    if (str2.Length < 15)
+                    {
+                        str2 = str2.Substring(0, 10);
+                        sdrq = Convert.ToDateTime(str2);
+                    }
+                    else
+                    {
+                        sdrq = Convert.ToDateTime(str2);
+                    }
+                }
+                catch
+                {
+                    sdrq = dd2.AddDays(-2);
+                }
+                int bgdy1 = f.ReadInteger("DYBG", "bgsj", 60);
+                if (sdrq.AddMinutes(bgdy1) <= dd2)
+                {
+                    if (getmes1 == "")
+                    {
+                        getmes1 =  "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                    }
+                    else
+                    {
+                        getmes1 = getmes1 + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                    }
+                    continue;
+                }
+                log.WriteMyLog("打印报告");
+                pathnetdyblh.mdpdf nn = new pathnetdyblh.mdpdf();
+                nn.printtsdy(jsjl1.Rows[ii]["F_blh"].ToString(), "门诊-0图.frf", "", "");
+
+
+                        // The appended "门诊,是,<time>;" entry is what the check above finds on the
+                        // next visit, so a report prints only once unless fwt is 1.
+                        aa.ExecuteSQL("update T_jcxx set F_yl7=rtrim(F_yl7)+'门诊,是," + ddd2.ToString("yyyyMMddHHmmss") + ";' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'");
+                        if (getmes2 == "")
+                        {
+                            getmes2 = "病理号" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        }
+                        else
+                        {
+                            getmes2 = getmes2 + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        }
+                        log.WriteMyLog(ii.ToString() + " 3 " + getmes2);
+                    
+                
+               
+
+            }
+
+            string mess = "";
+            if (getmes.Trim() != "")
+            {
+                mess = getmes + "已打印\r\n";
+            }
+            if (getmes1.Trim() != "")
+            {
+                mess = mess + getmes1 + "未正式发布\r\n";
+            }
+            if (getmes2.Trim() != "")
+            {
+                mess = mess + getmes2 + "正在打印\r\n";
+            }
+            if (mess.Trim() != "")
+            {
+                messagebox mg = new messagebox("信息", mess, 5);
+                mg.ShowDialog();
+            }
+            else
+            {
+                messagebox mg1 = new messagebox("信息", "此病人无病理报告！", 5);
+            }
+            string json = "|" + getmes + "|" + getmes1 + "|" + getmes2 + "|";
+            log.WriteMyLog(json);
+            return;
+
+        }
+    }
+}
