@@ -302,7 +302,7 @@ namespace renrabex
             {
                 if(qdarg.Length <= 0)
                 {
-                    frm_obnelin obnelin = new frm_obnelin("", "", "");
+                    frm_zaltadex obnelin = new frm_zaltadex("", "", "");
                     obnelin.ShowDialog();
                     this.Close();
                 }
@@ -310,7 +310,7 @@ namespace renrabex
                 {
                     // Only the first startup argument is passed on, as the admission number.
                     string  zyh = qdarg[0];
-                    frm_obnelin obnelin = new frm_obnelin(zyh, "", "");
+                    frm_zaltadex obnelin = new frm_zaltadex(zyh, "", "");
                     obnelin.ShowDialog();
                     this.Close();
                 }
@@ -339,6 +339,36 @@ namespace renrabex
                 }
                 
             }
+            else if (yy.ToLower().Trim() == "zaltadex")
+            {
+                if (qdarg.Length <= 0)
+                {
+                    MessageBox.Show("启动参数设置有问题");
+                    return;
+                }
+                new zaltadex().dybg(qdarg[0], "", "");
+                this.Close();
+            }
+            else if (yy.ToLower().Trim() == "evtetro")
+            {
+                if (qdarg.Length <= 0)
+                {
+                    MessageBox.Show("启动参数设置有问题");
+                    return;
+                }
+                new evtetro().dybg(qdarg[0], qdarg.Length > 1 ? qdarg[1] : "");
+                this.Close();
+            }
+            else if (yy.ToLower().Trim() == "z1yy")
+            {
+                if (qdarg.Length <= 0)
+                {
+                    MessageBox.Show("启动参数设置有问题");
+                    return;
+                }
+                new z1yy().dybg(qdarg[0], qdarg.Length > 1 ? qdarg[1] : "");
+                this.Close();
+            }
             else
             {
                 // An unknown yymc only shows the message, and the form stays open.
@@ -356,7 +386,7 @@ namespace renrabex
         /// Returns an empty table both for a blank query and on any connection or query error.
         /// Callers cannot tell those cases from a query with no rows, except through the log.
         /// </summary>
-        public static DataTable getbrxx(string sqlstr, string DataBase)
+        public static DataTable getbrxx(string sqlstr, string DataBase, params System.Data.SqlClient.SqlParameter[] parameters)
         {
             DataTable dt1 = new DataTable();
             if (sqlstr.Trim() == "")
@@ -370,6 +400,7 @@ namespace renrabex
             {
                 sqlconn.Open();
                 System.Data.SqlClient.SqlDataAdapter dr = new System.Data.SqlClient.SqlDataAdapter(sqlstr, sqlconn);
+                dr.SelectCommand.Parameters.AddRange(parameters);
                 dr.Fill(dt1);
                 sqlconn.Close();
                 dr.Dispose();
@@ -387,7 +418,7 @@ namespace renrabex
         /// <summary>
         /// Returns the affected row count, or -1 when opening or executing fails.
         /// </summary>
-        public static int SqlNonquery(string sqlstr, string DataBase)
+        public static int SqlNonquery(string sqlstr, string DataBase, params System.Data.SqlClient.SqlParameter[] parameters)
         {
 
             string ip = f.ReadString("sqlserver", "Server", "").Replace("\0", "");
@@ -398,6 +429,7 @@ namespace renrabex
 
                 sqlconn.Open();
                 System.Data.SqlClient.SqlCommand aa = new System.Data.SqlClient.SqlCommand(sqlstr, sqlconn);
+                aa.Parameters.AddRange(parameters);
                 int ii = aa.ExecuteNonQuery();
                 sqlconn.Close();
                 aa.Clone();
