@@ -71,6 +71,7 @@ namespace renrabex
                 // One array is reused for every row. Rows.Add copies the values into a new
                 // DataRow, so overwriting str afterwards does not change rows already added.
                 string[] str = new string[g.Columns.Count];
+                DataTable bcbg = new DataTable();
                 for (int i = 0; i < dt1.Rows.Count;i++ )
                 {
 
@@ -89,9 +90,9 @@ namespace renrabex
                     str[12] = dt1.Rows[i]["F_shys"].ToString();
                     str[13] = "1";
                     g.Rows.Add(str);
-                    // dt2 is replaced on each pass. After the loop it holds only the supplementary
-                    // reports of the last listed report, and that is what the double-click
-                    // handlers pass on.
+                    // dt2 holds this report's supplementary reports; bcbg gathers those of every
+                    // listed report, and after the loop dt2 is set to it for the double-click
+                    // handlers.
                     dt2 = getbrxx("select * from T_bcbg where F_blh=@blh and F_bc_bgzt='已审核' order by  F_BC_BGRQ desc", "pathnet", new SqlParameter("@blh", dt1.Rows[i]["F_blh"].ToString().Trim()));
                     for (int j = 0; j < dt2.Rows.Count;j++ )
                     {
@@ -111,8 +112,9 @@ namespace renrabex
                         str[13] = dt2.Rows[j]["F_bc_bgxh"].ToString(); 
                         g.Rows.Add(str);
                     }
-                     
+                    bcbg.Merge(dt2);
                 }
+                dt2 = bcbg;
                 dataGridView1.DataSource = g;
                 // Only the checkbox column stays editable. Every bound column is read-only.
                 for (int j = 0; j < dataGridView1.Columns.Count; j++)
@@ -235,9 +237,10 @@ namespace renrabex
                         {
                             try
                             {
-                                // str is overwritten by each download, so the "Error" check below
-                                // sees only the result of the last file fetched.
+                                // str is overwritten by each download, so a failure is kept in
+                                // xzjg and the check below stops the report if any file failed.
                                 ftp.Download(@"c:\temp\ysbmp", "rpt-szqm/ysbmp/" + dataGridView1.Rows[i].Cells["审核医生"].Value.ToString() + ".bmp", (dataGridView1.Rows[i].Cells["审核医生"].Value.ToString()) + ".bmp", out str);
+                                string xzjg = str;
 
                                 string yizhu = dataGridView1.Rows[i].Cells["报告医生"].Value.ToString();
                                 if (yizhu.Contains("/"))
@@ -249,13 +252,19 @@ namespace renrabex
                                     for (int j = 0; j < ysnames.Length; j++)
                                     {
                                         if (ysnames[j].ToString() != dataGridView1.Rows[i].Cells["审核医生"].Value.ToString())
+                                        {
                                             ftp.Download(@"c:\temp\ysbmp", "rpt-szqm/ysbmp/" + (ysnames[j].ToString()) + ".bmp", (ysnames[j].ToString()) + ".bmp", out str);
+                                            if (str == "Error") xzjg = str;
+                                        }
                                     }
                                 }
                                 else
+                                {
                                     ftp.Download(@"c:\temp\ysbmp", "rpt-szqm/ysbmp/" + (yizhu.ToString()) + ".bmp", (yizhu.ToString()) + ".bmp", out str);
+                                    if (str == "Error") xzjg = str;
+                                }
 
-                                if (str == "Error")
+                                if (xzjg == "Error")
                                 {
                                     MessageBox.Show("下载资料失败！");
                                     return;

@@ -94,17 +94,16 @@ namespace renrabex
                     }
                     catch
                     {
-                        // An unparsable or too-short F_spare5 counts as two days before now. With
-                        // the default bgsj of 60 minutes, such a report lands in the unreleased
-                        // list.
+                        // An unparsable or too-short F_spare5 counts as two days before now, so
+                        // such a report prints at once.
                         sdrq = dd2.AddDays(-2);
                     }
                     int bgdy1 = f.ReadInteger("DYBG", "bgsj", 60);
-                    // bgsj (default 60) is in minutes. If F_spare5 plus that many minutes is at or
-                    // before the server time, the report is listed under 未正式发布. Only reports
-                    // inside that window reach the print branch. With bgsj 60, a report stamped 30
-                    // minutes ago prints, and one stamped 90 minutes ago is listed.
-                    if (sdrq.AddMinutes(bgdy1) <= dd2)
+                    // bgsj (default 60) is in minutes. Until F_spare5 plus that many minutes has
+                    // passed on the server clock, the report is listed under 未正式发布; after
+                    // that it prints. With bgsj 60, a report stamped 30 minutes ago is listed,
+                    // and one stamped 90 minutes ago prints.
+                    if (sdrq.AddMinutes(bgdy1) > dd2)
                     {
                         if (getmes1 == "")
                         {
@@ -176,13 +175,13 @@ namespace renrabex
                     {
                         // Unlike the main report, an unparsable supplement time falls back to now
                         // itself. With any positive bgsj, now plus bgsj is after now, so such a
-                        // supplement goes to printing.
+                        // supplement stays unreleased.
                         sdrq4 = dd2;
                     }
                     // Same bgsj key as the main report but with a default of 1 minute, so the two
                     // defaults differ when the key is absent.
                     int bgdy21 = f.ReadInteger("DYBG", "bgsj", 1);
-                    if (sdrq4.AddMinutes(bgdy21) <= dd2)
+                    if (sdrq4.AddMinutes(bgdy21) > dd2)
                     {
                         if (getmes1 == "")
                         {
@@ -552,7 +551,8 @@ namespace renrabex
                     sdrq = dd2.AddDays(-2);
                 }
                 int bgdy1 = f.ReadInteger("DYBG", "bgsj", 60);
-                if (sdrq.AddMinutes(bgdy1) <= dd2)
+                // As for zaltadex: unreleased until F_spare5 plus bgsj minutes, then printed.
+                if (sdrq.AddMinutes(bgdy1) > dd2)
                 {
                     if (getmes1 == "")
                     {
