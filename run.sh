@@ -28,7 +28,7 @@ for i in $(seq 50); do (echo >/dev/tcp/127.0.0.1/1433 && echo >/dev/tcp/127.0.0.
 
 cd "$root/$bin"
 case "$mode" in
-  test) mono xunit.console.exe tests.dll -parallel none "$@" ;;
+  test) rm -f print-jobs.txt; mono xunit.console.exe tests.dll -parallel none -noshadow "$@" ;;
   example) mono example.exe "$@" ;;
   *) mono renrabex.exe "$@" ;;
 esac
