@@ -338,34 +338,22 @@ namespace renrabex
                 }
                 
             }
-            else if (yy.ToLower().Trim() == "zaltadex")
+            else if (yy.ToLower().Trim() == "zaltadex" || yy.ToLower().Trim() == "evtetro" || yy.ToLower().Trim() == "z1yy")
             {
+                // The print routines take the patient's number first and, for evtetro and z1yy,
+                // the patient kind (brlb) second when it is given.
                 if (qdarg.Length <= 0)
                 {
                     MessageBox.Show("启动参数设置有问题");
                     return;
                 }
-                new zaltadex().dybg(qdarg[0], "", "");
-                this.Close();
-            }
-            else if (yy.ToLower().Trim() == "evtetro")
-            {
-                if (qdarg.Length <= 0)
-                {
-                    MessageBox.Show("启动参数设置有问题");
-                    return;
-                }
-                new evtetro().dybg(qdarg[0], qdarg.Length > 1 ? qdarg[1] : "");
-                this.Close();
-            }
-            else if (yy.ToLower().Trim() == "z1yy")
-            {
-                if (qdarg.Length <= 0)
-                {
-                    MessageBox.Show("启动参数设置有问题");
-                    return;
-                }
-                new z1yy().dybg(qdarg[0], qdarg.Length > 1 ? qdarg[1] : "");
+                string brlb = qdarg.Length > 1 ? qdarg[1] : "";
+                if (yy.ToLower().Trim() == "zaltadex")
+                    new zaltadex().dybg(qdarg[0], "", "");
+                else if (yy.ToLower().Trim() == "evtetro")
+                    new evtetro().dybg(qdarg[0], brlb);
+                else
+                    new z1yy().dybg(qdarg[0], brlb);
                 this.Close();
             }
             else
