@@ -45,10 +45,6 @@ def convert(kind, value, style=None):
             return datetime.datetime.fromisoformat(text[:19]).strftime('%Y-%m-%d %H:%M:%S')
         except ValueError:
             return text
-    if kind in ('int', 'bigint', 'smallint', 'tinyint'):
-        return int(value)
-    if kind in ('float', 'real', 'decimal', 'numeric'):
-        return float(value)
     return str(value)
 
 
@@ -66,7 +62,6 @@ def open_db(name):
     db.create_function('getdate', 0, getdate)
     db.create_function('convert', 2, convert)
     db.create_function('convert', 3, convert)
-    db.create_function('db_name', 0, lambda: name)
     return db
 
 
@@ -258,18 +253,13 @@ class Handler(socketserver.BaseRequestHandler):
         self.version, packet = struct.unpack_from('<II', data, 4)
         offset, length = struct.unpack_from('<HH', data, 68)
         name = data[offset:offset + 2 * length].decode('utf-16le')
-        self.use(name or 'pathnet')
+        self.dbname = re.sub(r'\W', '', name or 'pathnet')
+        self.db = open_db(self.dbname)
         ack = struct.pack('<B', 1) + struct.pack('>I', self.version) + bvarchar('Microsoft SQL Server') + b'\x0f\x00\x07\xd0'
         self.send(envchange(1, bvarchar(self.dbname), bvarchar('master'))
                   + envchange(7, b'\x05' + COLLATION, b'\x00')
                   + envchange(4, bvarchar(str(PACKET)), bvarchar(str(packet)))
                   + b'\xad' + struct.pack('<H', len(ack)) + ack + self.done(0, 0))
-
-    def use(self, name):
-        name = re.sub(r'\W', '', name)
-        if self.db:
-            self.db.close()
-        self.db, self.dbname = open_db(name), name
 
     def batch(self, data):
         reader = Reader(data)
@@ -318,11 +308,6 @@ class Handler(socketserver.BaseRequestHandler):
         statements = translate(sql)
         for n, statement in enumerate(statements):
             more = 1 if n < len(statements) - 1 else 0
-            used = re.match(r'(?is)\s*use\s+\[?(\w+)\]?\s*$', statement)
-            if used:
-                self.use(used.group(1))
-                out += envchange(1, bvarchar(self.dbname), bvarchar('')) + self.done(more, 0, donetoken)
-                continue
             if re.match(r'(?i)\s*set\s', statement):
                 out += self.done(more, 0, donetoken)
                 continue
