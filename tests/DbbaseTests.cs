@@ -85,6 +85,38 @@ public class DbbaseTests
     {
         Assert.Equal("3", new odbcdb("DSN=pathnet;UID=pathnet;PWD=pathnet", "", "").GetDataTable("select F_SZZ from T_SZ where F_XL='lcdycs'", "t").Rows[0][0]);
         Assert.Equal("3", new odbctosql("DSN=pathnet;UID=pathnet;PWD=pathnet").GetDataTable("select F_SZZ from T_SZ where F_XL='lcdycs'", "t").Rows[0][0]);
+        Assert.Equal("3", new odbcdb("DSN=pathnet", "", "").GetDataTable("select F_SZZ from T_SZ where F_XL='lcdycs'", "t").Rows[0][0]);
+    }
+
+    [Fact]
+    public void PasswordWithAQuoteStillConnects()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "pwd" + Guid.NewGuid());
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "sz.ini"), "[sqlserver]\nServer=127.0.0.1\nDataBase=pathnet\nUserID=pathnet\nPassWord=pa'ss\n");
+        string sql = "select F_SZZ from T_SZ where F_XL='lcdycs'";
+        Assert.Equal("3", new sqldb(dir).GetDataTable(sql, "t").Rows[0][0]);
+        Assert.Equal("3", new odbcdb("DSN=pathnet;UID=pathnet;PWD=pathnet", "pathnet", "pa'ss").GetDataTable(sql, "t").Rows[0][0]);
+        Assert.Equal("3", new odbctosql("DSN=pathnet;UID=pathnet;PWD=pathnet", "pathnet", "pa'ss").GetDataTable(sql, "t").Rows[0][0]);
+    }
+
+    // A user name with a quote makes the connection string unreadable; a DSN that is not set up leaves it closed.
+    [Fact]
+    public void FailedConnectionGivesFailureInsteadOfThrowing()
+    {
+        string[] sqls = { "update T_SZ set F_SZZ=F_SZZ" };
+        sqldb db = new sqldb("DSN=pathnet;UID=pathnet;PWD=pathnet", "O'Neil", "pathnet");
+        Assert.Null(db.GetDataTable("select 1", "t"));
+        Assert.False(db.ExecuteSQL(sqls));
+        Assert.False(db.dbok());
+        odbcdb odbc = new odbcdb("DSN=pathnet;UID=pathnet;PWD=pathnet", "O'Neil", "pathnet");
+        Assert.Equal(-1, odbc.ExecuteSQL(sqls[0]));
+        Assert.False(odbc.ExecuteSQL(sqls));
+        odbctosql tosql = new odbctosql("DSN=pathnet;UID=pathnet;PWD=pathnet", "O'Neil", "pathnet");
+        Assert.Null(tosql.GetDataReader("select 1"));
+        Assert.False(tosql.ExecuteSQL(sqls));
+        Assert.False(tosql.dbok());
+        Assert.False(new sqldb("DSN=nosuch", "pathnet", "pathnet").ExecuteSQL(sqls));
     }
 
     [Fact]

@@ -35,15 +35,15 @@ namespace dbbase
 			if (Connection == null)
 			{ try
 				{Connection = new OleDbConnection(ConnectionString);}
-			catch
-			{}
+			catch(Exception e)
+			{log.WriteMyLog(e.Message);}
 			}
-			if ( Connection.State.Equals(System.Data.ConnectionState.Closed) ) 
+			if ( Connection != null && Connection.State.Equals(System.Data.ConnectionState.Closed) ) 
 			{ try
 				{Connection.Open();
 				}
-			catch
-			{}
+			catch(Exception e)
+			{log.WriteMyLog(e.Message);}
 			} 
 		
 		}
@@ -87,8 +87,8 @@ namespace dbbase
 				  
 			}
 		
-			catch
-			{ }
+			catch(Exception e)
+			{ log.WriteMyLog(e.Message);}
 			finally
 			{ Close();}
 			
@@ -133,11 +133,12 @@ namespace dbbase
 			bool i=true;
 			Open();
 		    OleDbCommand MyCommand = new OleDbCommand();
-			OleDbTransaction tran = Connection.BeginTransaction();
-			MyCommand.Connection = Connection;
-			MyCommand.Transaction =tran; 
+			OleDbTransaction tran = null;
 			try
 			{
+				tran = Connection.BeginTransaction();
+				MyCommand.Connection = Connection;
+				MyCommand.Transaction =tran; 
 				foreach (string sqli in SqlStrings)
 				{
 					MyCommand.CommandText =sqli;
@@ -150,7 +151,7 @@ namespace dbbase
 			{   
 				i=false;
 
-				tran.Rollback();
+				if (tran != null) tran.Rollback();
 			}
 			finally
 			{Close();}
@@ -322,7 +323,7 @@ namespace dbbase
 			{
 				d=false;
 			}finally
-			{Connection.Close();}
+			{ if ( Connection != null ) Connection.Close();}
 
 			return d;
 		}

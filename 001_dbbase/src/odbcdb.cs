@@ -21,7 +21,10 @@ namespace dbbase
 
             //获得数据库名
             string DnsName="";
-            DnsName = odbcstring.Substring(odbcstring.IndexOf("DSN=") + 4, odbcstring.IndexOf(";") - 4);  
+            int dsnbegin = odbcstring.IndexOf("DSN=") + 4;
+            int dsnend = odbcstring.IndexOf(";", dsnbegin);
+            if (dsnend < 0) dsnend = odbcstring.Length;
+            DnsName = odbcstring.Substring(dsnbegin, dsnend - dsnbegin);  
 
             string tmpDbid="";
             if (DnsName.ToLower()=="pathnet")
@@ -33,7 +36,7 @@ namespace dbbase
                 tmpDbid=DnsName;
             }
 
-          RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\ODBC\\ODBC.INI\\" + odbcstring.Substring(odbcstring.IndexOf("DSN=") + 4, odbcstring.IndexOf(";") - 4));
+          RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\ODBC\\ODBC.INI\\" + odbcstring.Substring(dsnbegin, dsnend - dsnbegin));
           try
           {
 
@@ -64,7 +67,7 @@ namespace dbbase
                 OdbcConnection odbc = new OdbcConnection (odbcstring );
                 odbc.Open();   //打开    
                 dbname= odbc.Database.ToString() ; 
-                ConnectionString = "Server='"+DnsName +"';Database='"+dbname+"';Uid='"+uid+"';pwd='"+pwd+"'";     
+                ConnectionString = "Server='"+DnsName +"';Database='"+dbname+"';Uid='"+uid+"';pwd='"+pwd.Replace("'","''")+"'";     
                 odbc.Close(); 
             }
             catch(Exception ex)
@@ -86,7 +89,7 @@ namespace dbbase
                     txtUID=sb.ToString().Trim ();
 
                     lt=GetPrivateProfileString ("sqlserver","PassWord","",sb,255,Ini_dir);
-                    txtPwd =sb.ToString().Trim ();
+                    txtPwd =sb.ToString().Trim ().Replace("'","''");
 
                     ConnectionString = "Server='" + DnsName + "';Database='" + dbname + "';Uid='" + txtUID + "';pwd='" + txtPwd + "'";
                 }
@@ -107,7 +110,7 @@ namespace dbbase
                     txtUID=sb.ToString().Trim ();
 
                     lt=GetPrivateProfileString (tmpDbid,"PassWord","",sb,255,Ini_dir);
-                    txtPwd =sb.ToString().Trim ();
+                    txtPwd =sb.ToString().Trim ().Replace("'","''");
 
                     ConnectionString = "Server='" + DnsName + "';Database='" + dbname + "';Uid='" + txtUID + "';pwd='" + txtPwd + "'";
                 }
@@ -132,7 +135,7 @@ namespace dbbase
                 } 
               
              } 
-            Success = Connection.State.Equals(ConnectionState.Closed); 
+            Success = Connection != null && Connection.State.Equals(ConnectionState.Closed); 
             if (Success)  
             { 
                 try 
@@ -259,12 +262,13 @@ namespace dbbase
            Open();
                 SqlCommand  SqlCommandCatch = new SqlCommand();
 
-                SqlTransaction SqlTransCatch = Connection.BeginTransaction();  
-                SqlCommandCatch.Connection =Connection; 
-                SqlCommandCatch.Transaction =SqlTransCatch;  
+                SqlTransaction SqlTransCatch = null;  
                 int i = 0; 
                 try
                 {
+                    SqlTransCatch = Connection.BeginTransaction();  
+                    SqlCommandCatch.Connection =Connection; 
+                    SqlCommandCatch.Transaction =SqlTransCatch;  
                     foreach (string SqlString in SqlStrings)
                     {
                         SqlCommandCatch.CommandText = SqlString;
@@ -277,7 +281,7 @@ namespace dbbase
                 { 
                     log.WriteMyLog(ex.Message);
                     returnflag =false; 
-                    SqlTransCatch.Rollback();    
+                    if (SqlTransCatch != null) SqlTransCatch.Rollback();    
  
                   } 
                 finally
@@ -292,11 +296,12 @@ namespace dbbase
         public bool dbok()
         {
             bool returnflag=true;
+            SqlConnection dbconn = null;
             try
             {
-                Connection = new SqlConnection(ConnectionString+";Connect Timeout=1");
-                Connection.ConnectionTimeout.ToString(); 
-                Connection.Open();     
+                dbconn = new SqlConnection(ConnectionString+";Connect Timeout=1");
+                dbconn.ConnectionTimeout.ToString(); 
+                dbconn.Open();     
                 returnflag =true;
                 }
             catch (Exception ex)
@@ -306,7 +311,7 @@ namespace dbbase
             }  
             finally
             {
-                Connection.Close();
+                if (dbconn != null) dbconn.Close();
             }
             return returnflag;
         }

@@ -27,7 +27,13 @@ namespace dbbase
 				myoc.Open();
 				dname=myoc.DataSource.ToString();
 				dtdb=myoc.Database.ToString();
-				ConnectionString="Server='"+dname+"';Database='"+dtdb+"';Uid='sybelia';pwd='YOUR_DB_PASSWORD'";
+				// 用户名和密码取自程序目录 sz.ini 的 [sqlserver] 节
+				string sz=System.Windows.Forms.Application.StartupPath+"\\sz.ini";
+				StringBuilder xx=new StringBuilder(255);
+				GetPrivateProfileString("sqlserver","UserID","",xx,255,sz);
+				string uid=xx.ToString().Trim();
+				GetPrivateProfileString("sqlserver","PassWord","",xx,255,sz);
+				ConnectionString="Server='"+dname+"';Database='"+dtdb+"';Uid='"+uid+"';pwd='"+xx.ToString().Trim().Replace("'","''")+"'";
 				myoc.Close();
 
 
@@ -45,12 +51,12 @@ namespace dbbase
 			try
 			{
 				myoc.Open();
-				ConnectionString="Server='"+myoc.DataSource+"';Database='"+myoc.Database+"';Uid='"+ouid+"';pwd='"+opwd+"'";
+				ConnectionString="Server='"+myoc.DataSource+"';Database='"+myoc.Database+"';Uid='"+ouid+"';pwd='"+opwd.Replace("'","''")+"'";
 				myoc.Close();
 			}
-			catch
+			catch(Exception e)
 			{
-
+				log.WriteMyLog(e.Message);
 			}
 			}
 
@@ -65,7 +71,7 @@ namespace dbbase
 
 			}
 			}
-			if ( Connection.State.Equals(ConnectionState.Closed) ) 
+			if ( Connection != null && Connection.State.Equals(ConnectionState.Closed) ) 
 			{ try
 				{Connection.Open();
 				}
@@ -198,11 +204,12 @@ namespace dbbase
 			bool i=true;
 			Open();
 			SqlCommand MyCommand = new SqlCommand();
-			SqlTransaction tran = Connection.BeginTransaction();
-			MyCommand.Connection = Connection;
-			MyCommand.Transaction =tran; 
+			SqlTransaction tran = null;
 			try
 			{
+				tran = Connection.BeginTransaction();
+				MyCommand.Connection = Connection;
+				MyCommand.Transaction =tran; 
 				foreach (string sqli in SqlStrings)
 				{
 					MyCommand.CommandText =sqli;
@@ -216,7 +223,7 @@ namespace dbbase
 				log.WriteMyLog(e.Message);
 				i=false;
 
-				tran.Rollback();
+				if (tran != null) tran.Rollback();
 			}
 			finally
 			{Close();}
@@ -230,10 +237,11 @@ namespace dbbase
 		public bool dbok()
 		{
 			bool d=true;
+			SqlConnection dbconn = null;
 			try
 			{
-				Connection = new SqlConnection(ConnectionString+";Connect Timeout=1");
-				Connection.Open();	
+				dbconn = new SqlConnection(ConnectionString+";Connect Timeout=1");
+				dbconn.Open();	
 				d=true;
 			}
 			catch(Exception e)
@@ -242,7 +250,7 @@ namespace dbbase
 				d=false;
 			}
 			finally
-			{Connection.Close();}
+			{ if ( dbconn != null ) dbconn.Close();}
 
 			return d;
 		}

@@ -23,7 +23,7 @@ namespace dbbase
 			string uid=xx.ToString().Trim();
 			outchar=GetPrivateProfileString("sqlserver","PassWord","",xx,255,sz);
 			string pwd=xx.ToString().Trim();
-			this.ConnectionString="Server='"+server+"';Database='"+db+"';Uid='"+uid+"';pwd='"+pwd+"'";
+			this.ConnectionString="Server='"+server+"';Database='"+db+"';Uid='"+uid+"';pwd='"+pwd.Replace("'","''")+"'";
 		}
 
 		public sqldb(string szfile,string sqlserver)
@@ -38,7 +38,7 @@ namespace dbbase
 			string uid=xx.ToString().Trim();
 			outchar=GetPrivateProfileString(sqlserver,"PassWord","",xx,255,sz);
 			string pwd=xx.ToString().Trim();
-			this.ConnectionString="Server='"+server+"';Database='"+db+"';Uid='"+uid+"';pwd='"+pwd+"'";
+			this.ConnectionString="Server='"+server+"';Database='"+db+"';Uid='"+uid+"';pwd='"+pwd.Replace("'","''")+"'";
 		}
 
 		public sqldb(string odbcstring,string ouid,string opwd)
@@ -47,11 +47,13 @@ namespace dbbase
 			try
 			{
 				Connection.Open();
-				this.ConnectionString="Server='"+Connection.DataSource+"';Database='"+Connection.Database+"';Uid='"+ouid+"';pwd='"+opwd+"'";
+				this.ConnectionString="Server='"+Connection.DataSource+"';Database='"+Connection.Database+"';Uid='"+ouid+"';pwd='"+opwd.Replace("'","''")+"'";
 				Connection.Close();
 			}
-			catch
-			{}
+			catch(Exception e)
+			{
+				log.WriteMyLog(e.Message);
+			}
 		}
 		protected SqlConnection Connection;   
 		protected string ConnectionString;
@@ -69,7 +71,7 @@ namespace dbbase
 					log.WriteMyLog(e.Message);
 				}
 			}
-			if (Connection.State.Equals(ConnectionState.Closed))
+			if (Connection!=null && Connection.State.Equals(ConnectionState.Closed))
 			{			
 				try
 				{
@@ -223,12 +225,13 @@ namespace dbbase
 			Open();
 
 			SqlCommand cmdExecute =new SqlCommand();
-			SqlTransaction sqltran=Connection.BeginTransaction();
-			cmdExecute.Connection=Connection;
-			cmdExecute.Transaction=sqltran;
+			SqlTransaction sqltran=null;
 			int k=0;
 			try
 			{			
+				sqltran=Connection.BeginTransaction();
+				cmdExecute.Connection=Connection;
+				cmdExecute.Transaction=sqltran;
 				foreach(string szsql in SqlStrings)
 				{
 					cmdExecute.CommandText=szsql;
@@ -241,7 +244,7 @@ namespace dbbase
 			{
 				log.WriteMyLog(e.Message);
 				flag=false;
-				sqltran.Rollback();				
+				if (sqltran!=null) sqltran.Rollback();				
 			}
 			finally
 			{
@@ -256,11 +259,12 @@ namespace dbbase
 		public bool dbok()
 		{
 			bool flag=true;
+			SqlConnection dbconn=null;
 			try
 			{
-				this.Connection=new SqlConnection(ConnectionString+";Connect Timeout=1");
-				Connection.ConnectionTimeout.ToString();
-				Connection.Open();
+				dbconn=new SqlConnection(ConnectionString+";Connect Timeout=1");
+				dbconn.ConnectionTimeout.ToString();
+				dbconn.Open();
 				flag=true;
 			}
 			catch(Exception e)
@@ -270,7 +274,7 @@ namespace dbbase
 			}
 			finally
 			{
-				Connection.Close();
+				if (dbconn!=null) dbconn.Close();
 			}
 			return flag;
 		}

@@ -373,8 +373,8 @@ namespace renrabex
         #region 数据库连接
 
         /// <summary>
-        /// sz.ini is read from the program's startup folder and supplies the SQL server and the FTP
-        /// settings.
+        /// sz.ini is read from the program's startup folder and supplies the SQL server, its login and
+        /// the FTP settings.
         /// </summary>
         static IniFiles f = new IniFiles(System.Windows.Forms.Application.StartupPath + @"\sz.ini");
         /// <summary>
@@ -390,7 +390,7 @@ namespace renrabex
             string Server = f.ReadString("sqlserver", "Server", "").Replace("\0", "");
             // DataBase selects the catalog: "pathnet" holds reports and settings, and "pathnet_ca"
             // holds the print counts.
-            connetionString = @"Data Source=" + Server + ";Initial Catalog=" + DataBase + ";User id=pathnet;Password=YOUR_DB_PASSWORD;";
+            connetionString = @"Data Source=" + Server + ";Initial Catalog=" + DataBase + ";User id=" + f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";Password=" + f.ReadString("sqlserver", "PassWord", "").Replace("\0", "") + ";";
             SqlConnection conn = new SqlConnection(connetionString);
             try
             {
@@ -417,7 +417,7 @@ namespace renrabex
         {
             string Server = f.ReadString("sqlserver", "Server", "").Replace("\0", "");
             string connetionString;
-            connetionString = @"Data Source=" + Server + ";Initial Catalog=" + DataBase + ";User id=pathnet;Password=YOUR_DB_PASSWORD;";
+            connetionString = @"Data Source=" + Server + ";Initial Catalog=" + DataBase + ";User id=" + f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";Password=" + f.ReadString("sqlserver", "PassWord", "").Replace("\0", "") + ";";
             SqlConnection conn = new SqlConnection(connetionString);
             try
             {

@@ -7,7 +7,7 @@ namespace renrabex
 {
     class zaltadex
     {
-        private dbbase.odbcdb aa = new dbbase.odbcdb("DSN=pathnet;UID=pathnet;PWD=your_password", "", "");
+        private dbbase.odbcdb aa = new dbbase.odbcdb("DSN=pathnet;UID=" + f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";PWD=" + f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""), f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", ""), f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""));
         private static IniFiles f = new IniFiles("sz.ini");
         public void dybg(string zyh,string ysgh,string ysmc)
         {
@@ -57,10 +57,27 @@ namespace renrabex
 
                 int bgdy = f.ReadInteger("dybg", "fwt", 0);//发布打印
                 yl7 = jsjl1.Rows[ii]["F_YL7"].ToString().Trim();
+                // With fwt set to 1, the printed markers are ignored so printed reports print again.
+                if (bgdy == 1)
+                {
+                    yl7 = "";
+                }
                 log.WriteMyLog(jsjl1.Rows[ii]["F_bgzt"].ToString().Trim() + " " + jsjl1.Rows[ii]["F_spare5"].ToString().Trim());
-                // Anything not in the 已审核 state goes only to the unreleased list (getmes1) and is
-                // never printed.
-                if (jsjl1.Rows[ii]["F_bgzt"].ToString().Trim() != "已审核")
+                // A 住院 entry in F_yl7 marks the main report as printed: it goes to the 已打印
+                // list (getmes). Anything not in the 已审核 state goes only to the unreleased list
+                // (getmes1) and is never printed.
+                if (yl7.IndexOf("住院") > -1)
+                {
+                    if (getmes == "")
+                    {
+                        getmes = "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                    }
+                    else
+                    {
+                        getmes = getmes + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                    }
+                }
+                else if (jsjl1.Rows[ii]["F_bgzt"].ToString().Trim() != "已审核")
                 {
                     if (getmes1 == "")
                     {
@@ -121,9 +138,7 @@ namespace renrabex
                         nn.printtsdy(jsjl1.Rows[ii]["F_blh"].ToString(), "门诊-0图.frf", "", "");
 
                         // After printing, "住院,是,<yyyyMMddHHmmss>;" is appended to F_yl7 using the
-                        // first server-time reading. The record stays in the query results
-                        // afterwards. In this method F_yl7 is read into yl7 but does not decide
-                        // whether a report prints.
+                        // first server-time reading; the check above finds it on the next scan.
                         aa.ExecuteSQL("update T_jcxx set F_yl7=rtrim(F_yl7)+'住院,是," + ddd2.ToString("yyyyMMddHHmmss") + ";' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'");
                         if (getmes2 == "")
                         {
@@ -142,6 +157,19 @@ namespace renrabex
                 jsjl2 = aa.GetDataTable("select * from T_bcbg where F_blh ='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'", "bcbg");
                 for (int jj = 0; jj < jsjl2.Rows.Count; jj++)
                 {
+                    // A printed supplement has its "BC<sequence>," entry in F_yl7.
+                    if (yl7.IndexOf("BC" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + ",") > -1)
+                    {
+                        if (getmes == "")
+                        {
+                            getmes = "病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                        }
+                        else
+                        {
+                            getmes = getmes + "、病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                        }
+                        continue;
+                    }
                     if (jsjl2.Rows[jj]["F_bc_bgzt"].ToString().Trim() != "已审核")
                     {
                         if (getmes1 == "")
@@ -219,8 +247,7 @@ namespace renrabex
 
 
 
-            // getmes is never filled in this method, so its 已打印 line cannot appear here. The
-            // message is built in the order printed, unreleased, printing.
+            // The message is built in the order printed, unreleased, printing.
             string mess = "";
             if (getmes.Trim() != "")
             {
@@ -381,7 +408,7 @@ namespace renrabex
             // The server name from the ini file may carry NUL characters, which are stripped
             // before building the connection string.
             string ip = f.ReadString("sqlserver", "Server", "").Replace("\0", "");
-            string connstr = "Data Source="+ip+";Initial Catalog="+ DataBase+ ";User id=pathnet;Password=your_password;";
+            string connstr = "Data Source="+ip+";Initial Catalog="+ DataBase+ ";User id=" + f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";Password=" + f.ReadString("sqlserver", "PassWord", "").Replace("\0", "") + ";";
             System.Data.SqlClient.SqlConnection sqlconn = new System.Data.SqlClient.SqlConnection(connstr);
             try
             {
@@ -409,7 +436,7 @@ namespace renrabex
         {
 
             string ip = f.ReadString("sqlserver", "Server", "").Replace("\0", "");
-            string connstr = "Data Source=" + ip + ";Initial Catalog=" + DataBase + ";User id=pathnet;Password=your_password;";
+            string connstr = "Data Source=" + ip + ";Initial Catalog=" + DataBase + ";User id=" + f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";Password=" + f.ReadString("sqlserver", "PassWord", "").Replace("\0", "") + ";";
             System.Data.SqlClient.SqlConnection sqlconn = new System.Data.SqlClient.SqlConnection(connstr);
             try
             {
@@ -433,7 +460,7 @@ namespace renrabex
     }
     class evtetro
     {
-        private dbbase.odbcdb aa = new dbbase.odbcdb("DSN=pathnet;UID=pathnet;PWD=your_password", "", "");
+        private dbbase.odbcdb aa = new dbbase.odbcdb("DSN=pathnet;UID=" + f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";PWD=" + f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""), f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", ""), f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""));
         private static IniFiles f = new IniFiles("sz.ini");
         public void dybg(string brbh,string brlb)
         {

@@ -12,7 +12,7 @@ namespace renrabex
 
 
 
-        odbcdb db1 = new odbcdb("DSN=pathnet;UID=pathnet;PWD=<password>", "", "");
+        odbcdb db1 = new odbcdb("DSN=pathnet;UID=" + ini.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";PWD=" + ini.ReadString("sqlserver", "PassWord", "").Replace("\0", ""), ini.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", ""), ini.ReadString("sqlserver", "PassWord", "").Replace("\0", ""));
 
         private static IniFiles ini = new IniFiles("sz.ini");
 
@@ -177,7 +177,7 @@ namespace renrabex
                     for (int j = 0; j < dt1.Rows.Count; j++)
                     {
                         
-                        if (s.IndexOf("BC" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim()) > -1)
+                        if (s.IndexOf("BC" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + ",") > -1)
                         {
                             if (bglb == "")
                             {
