@@ -8,7 +8,7 @@ namespace renrabex
     class zaltadex
     {
         private dbbase.odbcdb aa = new dbbase.odbcdb("DSN=pathnet;UID=" + f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";PWD=" + f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""), f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", ""), f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""));
-        private static IniFiles f = new IniFiles("sz.ini");
+        private static IniFiles f = new IniFiles(Application.StartupPath + "\\sz.ini");
         public void dybg(string zyh,string ysgh,string ysmc)
         {
             // The current time is read from the database server rather than the local clock, so
@@ -461,7 +461,7 @@ namespace renrabex
     class evtetro
     {
         private dbbase.odbcdb aa = new dbbase.odbcdb("DSN=pathnet;UID=" + f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";PWD=" + f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""), f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", ""), f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""));
-        private static IniFiles f = new IniFiles("sz.ini");
+        private static IniFiles f = new IniFiles(Application.StartupPath + "\\sz.ini");
         public void dybg(string brbh,string brlb)
         {
 

@@ -14,7 +14,7 @@ namespace renrabex
 
         odbcdb db1 = new odbcdb("DSN=pathnet;UID=" + ini.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";PWD=" + ini.ReadString("sqlserver", "PassWord", "").Replace("\0", ""), ini.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", ""), ini.ReadString("sqlserver", "PassWord", "").Replace("\0", ""));
 
-        private static IniFiles ini = new IniFiles("sz.ini");
+        private static IniFiles ini = new IniFiles(Application.StartupPath + "\\sz.ini");
 
         /// <summary>
         /// 打印报告
