@@ -36,7 +36,7 @@ namespace dbbase
                 tmpDbid=DnsName;
             }
 
-          RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\ODBC\\ODBC.INI\\" + odbcstring.Substring(dsnbegin, dsnend - dsnbegin));
+          RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\ODBC\\ODBC.INI\\" + DnsName);
           try
           {
 
