@@ -9,8 +9,8 @@ mode=${1:-start}
 shift || true
 case "$mode" in
   test) project=tests/tests.csproj; bin=tests/bin/Debug/net48; data=$(mktemp -d) ;;
-  example) project=001_dbbase/example/example.csproj; bin=001_dbbase/example/bin/Debug/net48; data=$root/data ;;
-  *) project=002_renrabex/renrabex.csproj; bin=002_renrabex/bin/Debug/net48; data=$root/data ;;
+  example) project=dbbase/example/example.csproj; bin=dbbase/example/bin/Debug/net48; data=$root/data ;;
+  *) project=renrabex/renrabex.csproj; bin=renrabex/bin/Debug/net48; data=$root/data ;;
 esac
 out=$(dotnet build -nologo -v q "$root/$project" 2>&1) || { echo "$out"; exit 1; }
 
@@ -22,7 +22,7 @@ if [ -z "$DISPLAY" ]; then
   Xvfb :77 -screen 0 1280x1024x24 >/dev/null 2>&1 & pids+=($!)
   export DISPLAY=:77
 fi
-/usr/bin/python3 "$root/stubs/tds/tds.py" "$data/db" "$root/002_renrabex/sql" & pids+=($!)
+/usr/bin/python3 "$root/stubs/tds/tds.py" "$data/db" "$root/renrabex/sql" & pids+=($!)
 /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -d "$FTP_ROOT" -u ftpuser -P ftppwd >/dev/null 2>&1 & pids+=($!)
 for i in $(seq 50); do (echo >/dev/tcp/127.0.0.1/1433 && echo >/dev/tcp/127.0.0.1/2121) 2>/dev/null && break; sleep 0.2; done
 
