@@ -7,13 +7,13 @@ namespace renrabex
 {
     class zaltadex
     {
-        private dbbase.odbcdb aa = new dbbase.odbcdb("DSN=pathnet;UID=" + f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";PWD=" + f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""), f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", ""), f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""));
+        private dbbase.odbcdb db1 = new dbbase.odbcdb("DSN=pathnet;UID=" + f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";PWD=" + f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""), f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", ""), f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""));
         private static IniFiles f = new IniFiles(Application.StartupPath + "\\sz.ini");
         public void dybg(string zyh,string ysgh,string ysmc)
         {
             // The current time is read from the database server rather than the local clock, so
             // cut-off dates and print stamps follow the server's clock.
-            DataTable bccsrq = aa.GetDataTable("select convert(datetime,getdate(),120) as time", "Time");
+            DataTable bccsrq = db1.GetDataTable("select convert(datetime,getdate(),120) as time", "Time");
             DateTime ddd2 = Convert.ToDateTime(bccsrq.Rows[0][0].ToString());
 
             DateTime dd2 = ddd2;
@@ -21,7 +21,7 @@ namespace renrabex
             // always holds a value.
             try
             {
-                dd2 = Convert.ToDateTime(aa.GetDataTable("select getdate()", "time").Rows[0][0].ToString());
+                dd2 = Convert.ToDateTime(db1.GetDataTable("select getdate()", "time").Rows[0][0].ToString());
             }
             catch
             {
@@ -35,7 +35,7 @@ namespace renrabex
             // Single quotes in the admission number are doubled so the value stays inside the SQL
             // string literal.
             sqljs1 = "select * from t_jcxx where F_zyh='" + zyh.Replace("'", "''") + "' and F_brlb='住院' and F_sdrq>='" + ddd2.AddDays(-sdrqdy1).ToString("yyyy-MM-dd") + "'";
-            DataTable jsjl1 = aa.GetDataTable(sqljs1, "brxx");
+            DataTable jsjl1 = db1.GetDataTable(sqljs1, "brxx");
 
             // No matching inpatient record in the window means nothing is printed and the warning
             // is both shown and logged.
@@ -47,9 +47,9 @@ namespace renrabex
                 return;
             }
             DataTable jsjl2 = new DataTable();
-            string getmes="";
-            string getmes1 = "";
-            string getmes2 = "";
+            string printed="";
+            string pending = "";
+            string printing = "";
             string yl7;
             log.WriteMyLog(jsjl1.Rows.Count.ToString());
             for (int ii = 0; ii < jsjl1.Rows.Count; ii++)
@@ -64,71 +64,71 @@ namespace renrabex
                 }
                 log.WriteMyLog(jsjl1.Rows[ii]["F_bgzt"].ToString().Trim() + " " + jsjl1.Rows[ii]["F_spare5"].ToString().Trim());
                 // A 住院 entry in F_yl7 marks the main report as printed: it goes to the 已打印
-                // list (getmes). Anything not in the 已审核 state goes only to the unreleased list
-                // (getmes1) and is never printed.
+                // list (printed). Anything not in the 已审核 state goes only to the unreleased list
+                // (pending) and is never printed.
                 if (yl7.IndexOf("住院") > -1)
                 {
-                    if (getmes == "")
+                    if (printed == "")
                     {
-                        getmes = "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        printed = "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                     }
                     else
                     {
-                        getmes = getmes + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        printed = printed + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                     }
                 }
                 else if (jsjl1.Rows[ii]["F_bgzt"].ToString().Trim() != "已审核")
                 {
-                    if (getmes1 == "")
+                    if (pending == "")
                     {
-                        getmes1 = "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        pending = "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                     }
                     else
                     {
-                        getmes1 = getmes1 + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        pending = pending + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                     }
-                    log.WriteMyLog(ii.ToString() + " 2 " + getmes1);
+                    log.WriteMyLog(ii.ToString() + " 2 " + pending);
                 }
                 else
                 {
-                    DateTime sdrq = dd2;
+                    DateTime tgsj = dd2;
 
-                    string str2 = jsjl1.Rows[ii]["F_spare5"].ToString().Trim();
+                    string spare5 = jsjl1.Rows[ii]["F_spare5"].ToString().Trim();
                     try
                     {
                         // A value shorter than 15 characters keeps only its first 10 (the date
                         // part), so time of day is dropped. A 12-character value keeps its first
                         // 10. Under 10 characters, Substring throws and the catch runs.
-                        if (str2.Length < 15)
+                        if (spare5.Length < 15)
                         {
-                            str2 = str2.Substring(0, 10);
-                            sdrq = Convert.ToDateTime(str2);
+                            spare5 = spare5.Substring(0, 10);
+                            tgsj = Convert.ToDateTime(spare5);
                         }
                         else
                         {
-                            sdrq = Convert.ToDateTime(str2);
+                            tgsj = Convert.ToDateTime(spare5);
                         }
                     }
                     catch
                     {
                         // An unparsable or too-short F_spare5 counts as two days before now, so
                         // such a report prints at once.
-                        sdrq = dd2.AddDays(-2);
+                        tgsj = dd2.AddDays(-2);
                     }
-                    int bgdy1 = f.ReadInteger("DYBG", "bgsj", 60);
+                    int bgsj = f.ReadInteger("DYBG", "bgsj", 60);
                     // bgsj (default 60) is in minutes. Until F_spare5 plus that many minutes has
                     // passed on the server clock, the report is listed under 未正式发布; after
                     // that it prints. With bgsj 60, a report stamped 30 minutes ago is listed,
                     // and one stamped 90 minutes ago prints.
-                    if (sdrq.AddMinutes(bgdy1) > dd2)
+                    if (tgsj.AddMinutes(bgsj) > dd2)
                     {
-                        if (getmes1 == "")
+                        if (pending == "")
                         {
-                            getmes1 = "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                            pending = "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                         }
                         else
                         {
-                            getmes1 = getmes1 + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                            pending = pending + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                         }
                     }
                     else
@@ -139,64 +139,64 @@ namespace renrabex
 
                         // After printing, "住院,是,<yyyyMMddHHmmss>;" is appended to F_yl7 using the
                         // first server-time reading; the check above finds it on the next scan.
-                        aa.ExecuteSQL("update T_jcxx set F_yl7=rtrim(F_yl7)+'住院,是," + ddd2.ToString("yyyyMMddHHmmss") + ";' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'");
-                        if (getmes2 == "")
+                        db1.ExecuteSQL("update T_jcxx set F_yl7=rtrim(F_yl7)+'住院,是," + ddd2.ToString("yyyyMMddHHmmss") + ";' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'");
+                        if (printing == "")
                         {
-                            getmes2 = "病理号" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                            printing = "病理号" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                         }
                         else
                         {
-                            getmes2 = getmes2 + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                            printing = printing + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                         }
 
-                        log.WriteMyLog(ii.ToString() + " 3 " + getmes2);
+                        log.WriteMyLog(ii.ToString() + " 3 " + printing);
                     }
                 }
 
                 //60左右判断该病人补充报告是的状态，和主报告一样，打印
-                jsjl2 = aa.GetDataTable("select * from T_bcbg where F_blh ='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'", "bcbg");
+                jsjl2 = db1.GetDataTable("select * from T_bcbg where F_blh ='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'", "bcbg");
                 for (int jj = 0; jj < jsjl2.Rows.Count; jj++)
                 {
                     // A printed supplement has its "BC<sequence>," entry in F_yl7.
                     if (yl7.IndexOf("BC" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + ",") > -1)
                     {
-                        if (getmes == "")
+                        if (printed == "")
                         {
-                            getmes = "病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                            printed = "病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
                         }
                         else
                         {
-                            getmes = getmes + "、病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                            printed = printed + "、病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
                         }
                         continue;
                     }
                     if (jsjl2.Rows[jj]["F_bc_bgzt"].ToString().Trim() != "已审核")
                     {
-                        if (getmes1 == "")
+                        if (pending == "")
                         {
                             // Supplement messages use the F_blk column, while main-report messages
                             // use F_blh.
-                            getmes1 = "病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                            pending = "病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
                         }
                         else
                         {
-                            getmes1 = getmes1 + "、病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                            pending = pending + "、病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
                         }
-                        log.WriteMyLog(jj.ToString() + " bc2 " + getmes1);
+                        log.WriteMyLog(jj.ToString() + " bc2 " + pending);
                         continue;
                     }
-                    DateTime sdrq4 = dd2;
-                    string sdrq41 = jsjl2.Rows[jj]["F_bc_spare5"].ToString().Trim();
+                    DateTime tgsj = dd2;
+                    string spare5 = jsjl2.Rows[jj]["F_bc_spare5"].ToString().Trim();
                     try
                     {
-                        if (sdrq41.Length < 15)
+                        if (spare5.Length < 15)
                         {
-                            sdrq41 = sdrq41.Substring(0, 10);
-                            sdrq4 = Convert.ToDateTime(sdrq41);
+                            spare5 = spare5.Substring(0, 10);
+                            tgsj = Convert.ToDateTime(spare5);
                         }
                         else
                         {
-                            sdrq4 = Convert.ToDateTime(sdrq41);
+                            tgsj = Convert.ToDateTime(spare5);
                         }
                     }
                     catch
@@ -204,22 +204,22 @@ namespace renrabex
                         // Unlike the main report, an unparsable supplement time falls back to now
                         // itself. With any positive bgsj, now plus bgsj is after now, so such a
                         // supplement stays unreleased.
-                        sdrq4 = dd2;
+                        tgsj = dd2;
                     }
                     // Same bgsj key as the main report but with a default of 1 minute, so the two
                     // defaults differ when the key is absent.
-                    int bgdy21 = f.ReadInteger("DYBG", "bgsj", 1);
-                    if (sdrq4.AddMinutes(bgdy21) > dd2)
+                    int bgsj = f.ReadInteger("DYBG", "bgsj", 1);
+                    if (tgsj.AddMinutes(bgsj) > dd2)
                     {
-                        if (getmes1 == "")
+                        if (pending == "")
                         {
-                            getmes1 = "病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                            pending = "病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
                         }
                         else
                         {
-                            getmes1 = getmes1 + "、病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                            pending = pending + "、病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
                         }
-                        log.WriteMyLog(jj.ToString() + " bc21 " + getmes1);
+                        log.WriteMyLog(jj.ToString() + " bc21 " + pending);
                         continue;
                     }
                     log.WriteMyLog("打印补充报告");
@@ -227,17 +227,17 @@ namespace renrabex
                     nn1.printblh(jsjl1.Rows[ii]["F_blh"].ToString(), "", "BC", jsjl2.Rows[jj]["f_bc_BGXH"].ToString().Trim());
                     // The supplement is marked printed in T_bcbg, and a "BC<sequence>,是,<time>;"
                     // entry is also appended to the main record's F_yl7.
-                    aa.ExecuteSQL("update T_bcbg set F_bc_dyzt='是' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "' and F_bc_bgxh='" + jsjl2.Rows[jj]["f_bc_BGXH"].ToString().Trim() + "'");
-                    aa.ExecuteSQL("update T_jcxx set F_yl7=rtrim(F_yl7)+'BC" + jsjl2.Rows[jj]["f_bc_BGXH"].ToString().Trim() + ",是," + ddd2.ToString("yyyyMMddHHmmss") + ";' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'");
-                    if (getmes2 == "")
+                    db1.ExecuteSQL("update T_bcbg set F_bc_dyzt='是' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "' and F_bc_bgxh='" + jsjl2.Rows[jj]["f_bc_BGXH"].ToString().Trim() + "'");
+                    db1.ExecuteSQL("update T_jcxx set F_yl7=rtrim(F_yl7)+'BC" + jsjl2.Rows[jj]["f_bc_BGXH"].ToString().Trim() + ",是," + ddd2.ToString("yyyyMMddHHmmss") + ";' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'");
+                    if (printing == "")
                     {
-                        getmes2 = "病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                        printing = "病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
                     }
                     else
                     {
-                        getmes2 = getmes2 + "、病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
+                        printing = printing + "、病理" + jsjl1.Rows[ii]["F_blk"].ToString().Trim() + " 补充" + jsjl2.Rows[jj]["F_bc_bgxh"].ToString().Trim() + "报告";
                     }
-                    log.WriteMyLog(jj.ToString() + " bc3 " + getmes2);
+                    log.WriteMyLog(jj.ToString() + " bc3 " + printing);
 
                 }
 
@@ -249,17 +249,17 @@ namespace renrabex
 
             // The message is built in the order printed, unreleased, printing.
             string mess = "";
-            if (getmes.Trim() != "")
+            if (printed.Trim() != "")
             {
-                mess = getmes + "已打印\r\n";
+                mess = printed + "已打印\r\n";
             }
-            if (getmes1.Trim() != "")
+            if (pending.Trim() != "")
             {
-                mess = mess + getmes1 + "未正式发布\r\n";
+                mess = mess + pending + "未正式发布\r\n";
             }
-            if (getmes2.Trim() != "")
+            if (printing.Trim() != "")
             {
-                mess = mess + getmes2 + "正在打印\r\n";
+                mess = mess + printing + "正在打印\r\n";
             }
             if (mess.Trim() != "")
             {
@@ -272,8 +272,8 @@ namespace renrabex
             }
             // The three lists are logged pipe-separated so empty groups still show as empty
             // fields.
-            string json = "|" + getmes + "|" + getmes1 + "|" + getmes2 + "|";
-            log.WriteMyLog(json);
+            string TS = "|" + printed + "|" + pending + "|" + printing + "|";
+            log.WriteMyLog(TS);
             return;
 
         }
@@ -291,7 +291,7 @@ namespace renrabex
     {
         private string[] qdarg;
         private System.ComponentModel.IContainer components = null;
-        public IniFiles f = new IniFiles(Application.StartupPath.ToString() + "\\sz.ini");
+        public IniFiles f = new IniFiles(Application.StartupPath + "\\sz.ini");
 
         protected override void Dispose(bool disposing)
         {
@@ -334,9 +334,9 @@ namespace renrabex
                 }
                 else
                 {
-                    // Only the first startup argument is passed on, as the admission number.
-                    string  zyh = qdarg[0];
-                    frm_zaltadex obnelin = new frm_zaltadex(zyh, "", "");
+                    // Only the first startup argument is passed on, as the patient number.
+                    string  brbh = qdarg[0];
+                    frm_zaltadex obnelin = new frm_zaltadex(brbh, "", "");
                     obnelin.ShowDialog();
                     this.Close();
                 }
@@ -395,7 +395,7 @@ namespace renrabex
 
     class sqlconnect
     {
-        private static IniFiles f = new IniFiles(Application.StartupPath.ToString() + "\\sz.ini");
+        private static IniFiles f = new IniFiles(Application.StartupPath + "\\sz.ini");
         /// <summary>
         /// Returns an empty table both for a blank query and on any connection or query error.
         /// Callers cannot tell those cases from a query with no rows, except through the log.
@@ -413,11 +413,11 @@ namespace renrabex
             try
             {
                 sqlconn.Open();
-                System.Data.SqlClient.SqlDataAdapter dr = new System.Data.SqlClient.SqlDataAdapter(sqlstr, sqlconn);
-                dr.SelectCommand.Parameters.AddRange(parameters);
-                dr.Fill(dt1);
+                System.Data.SqlClient.SqlDataAdapter da = new System.Data.SqlClient.SqlDataAdapter(sqlstr, sqlconn);
+                da.SelectCommand.Parameters.AddRange(parameters);
+                da.Fill(dt1);
                 sqlconn.Close();
-                dr.Dispose();
+                da.Dispose();
                 return dt1;
             }
             catch (Exception ee)
@@ -442,11 +442,11 @@ namespace renrabex
             {
 
                 sqlconn.Open();
-                System.Data.SqlClient.SqlCommand aa = new System.Data.SqlClient.SqlCommand(sqlstr, sqlconn);
-                aa.Parameters.AddRange(parameters);
-                int ii = aa.ExecuteNonQuery();
+                System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand(sqlstr, sqlconn);
+                cmd.Parameters.AddRange(parameters);
+                int ii = cmd.ExecuteNonQuery();
                 sqlconn.Close();
-                aa.Clone();
+                cmd.Clone();
                 return ii;
             }
             catch (Exception ee)
@@ -460,18 +460,18 @@ namespace renrabex
     }
     class evtetro
     {
-        private dbbase.odbcdb aa = new dbbase.odbcdb("DSN=pathnet;UID=" + f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";PWD=" + f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""), f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", ""), f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""));
+        private dbbase.odbcdb db1 = new dbbase.odbcdb("DSN=pathnet;UID=" + f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", "") + ";PWD=" + f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""), f.ReadString("sqlserver", "UserID", "pathnet").Replace("\0", ""), f.ReadString("sqlserver", "PassWord", "").Replace("\0", ""));
         private static IniFiles f = new IniFiles(Application.StartupPath + "\\sz.ini");
         public void dybg(string brbh,string brlb)
         {
 
-            DataTable bccsrq = aa.GetDataTable("select convert(datetime,getdate(),120) as time", "Time");
+            DataTable bccsrq = db1.GetDataTable("select convert(datetime,getdate(),120) as time", "Time");
             DateTime ddd2 = Convert.ToDateTime(bccsrq.Rows[0][0].ToString());
 
             DateTime dd2 = ddd2;
             try
             {
-                dd2 = Convert.ToDateTime(aa.GetDataTable("select getdate()", "time").Rows[0][0].ToString());
+                dd2 = Convert.ToDateTime(db1.GetDataTable("select getdate()", "time").Rows[0][0].ToString());
             }
             catch
             {
@@ -490,7 +490,7 @@ namespace renrabex
             {
                 sqljs1 = "select * from t_jcxx where F_BRBH='" + brbh.Replace("'", "''") + "' and F_brlb='门诊' and F_sdrq>='" + ddd2.AddDays(-sdrqdy1).ToString("yyyy-MM-dd") + "'";
             }
-            DataTable jsjl1 = aa.GetDataTable(sqljs1, "brxx");
+            DataTable jsjl1 = db1.GetDataTable(sqljs1, "brxx");
 
             if (jsjl1.Rows.Count < 1)
             {
@@ -500,9 +500,9 @@ namespace renrabex
                 return;
             }
             DataTable jsjl2 = new DataTable();
-            string getmes = "";
-            string getmes1 = "";
-            string getmes2 = "";
+            string printed = "";
+            string pending = "";
+            string printing = "";
 
             log.WriteMyLog(jsjl1.Rows.Count.ToString());
             for (int ii = 0; ii < jsjl1.Rows.Count; ii++)
@@ -520,62 +520,62 @@ namespace renrabex
                 // 已打印 list, and the state and time checks are skipped.
                 if (yl7.IndexOf("门诊") > -1)
                 {
-                    if (getmes == "")
+                    if (printed == "")
                     {
-                        getmes = "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "";
+                        printed = "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "";
 
                     }
                     else
                     {
-                        getmes = getmes + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        printed = printed + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                     }
-                    log.WriteMyLog(ii.ToString() + " 1 " + getmes);
+                    log.WriteMyLog(ii.ToString() + " 1 " + printed);
                     continue;
                 }
                 log.WriteMyLog(jsjl1.Rows[ii]["F_bgzt"].ToString().Trim() + " " + jsjl1.Rows[ii]["F_spare5"].ToString().Trim());
                 if (jsjl1.Rows[ii]["F_bgzt"].ToString().Trim() != "已审核")
                 {
-                    if (getmes1 == "")
+                    if (pending == "")
                     {
-                        getmes1 =  "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        pending =  "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                     }
                     else
                     {
-                        getmes1 = getmes1 + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        pending = pending + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                     }
-                    log.WriteMyLog(ii.ToString() + " 2 " + getmes1);
+                    log.WriteMyLog(ii.ToString() + " 2 " + pending);
                     continue;
                 }
-                DateTime sdrq = dd2;
+                DateTime tgsj = dd2;
 
-                string str2 = jsjl1.Rows[ii]["F_spare5"].ToString().Trim();
+                string spare5 = jsjl1.Rows[ii]["F_spare5"].ToString().Trim();
                 try
                 {
-                    if (str2.Length < 15)
+                    if (spare5.Length < 15)
                     {
-                        str2 = str2.Substring(0, 10);
-                        sdrq = Convert.ToDateTime(str2);
+                        spare5 = spare5.Substring(0, 10);
+                        tgsj = Convert.ToDateTime(spare5);
                     }
                     else
                     {
-                        sdrq = Convert.ToDateTime(str2);
+                        tgsj = Convert.ToDateTime(spare5);
                     }
                 }
                 catch
                 {
-                    sdrq = dd2.AddDays(-2);
+                    tgsj = dd2.AddDays(-2);
                 }
-                int bgdy1 = f.ReadInteger("DYBG", "bgsj", 60);
+                int bgsj = f.ReadInteger("DYBG", "bgsj", 60);
                 // As for zaltadex: unreleased until F_spare5 plus bgsj minutes, then printed.
-                if (sdrq.AddMinutes(bgdy1) > dd2)
+                if (tgsj.AddMinutes(bgsj) > dd2)
                 {
-                    if (getmes1 == "")
+                    if (pending == "")
                     {
-                        getmes1 =  "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        pending =  "病理号：" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                     }
                     else
                     {
-                        getmes1 = getmes1 + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                        pending = pending + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                     }
                     continue;
                 }
@@ -586,16 +586,16 @@ namespace renrabex
 
                         // The appended "门诊,是,<time>;" entry is what the check above finds on the
                         // next visit, so a report prints only once unless fwt is 1.
-                        aa.ExecuteSQL("update T_jcxx set F_yl7=rtrim(F_yl7)+'门诊,是," + ddd2.ToString("yyyyMMddHHmmss") + ";' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'");
-                        if (getmes2 == "")
+                        db1.ExecuteSQL("update T_jcxx set F_yl7=rtrim(F_yl7)+'门诊,是," + ddd2.ToString("yyyyMMddHHmmss") + ";' where F_blh='" + jsjl1.Rows[ii]["F_blh"].ToString().Trim() + "'");
+                        if (printing == "")
                         {
-                            getmes2 = "病理号" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                            printing = "病理号" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                         }
                         else
                         {
-                            getmes2 = getmes2 + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
+                            printing = printing + "、" + jsjl1.Rows[ii]["F_blh"].ToString().Trim();
                         }
-                        log.WriteMyLog(ii.ToString() + " 3 " + getmes2);
+                        log.WriteMyLog(ii.ToString() + " 3 " + printing);
                     
                 
                
@@ -603,17 +603,17 @@ namespace renrabex
             }
 
             string mess = "";
-            if (getmes.Trim() != "")
+            if (printed.Trim() != "")
             {
-                mess = getmes + "已打印\r\n";
+                mess = printed + "已打印\r\n";
             }
-            if (getmes1.Trim() != "")
+            if (pending.Trim() != "")
             {
-                mess = mess + getmes1 + "未正式发布\r\n";
+                mess = mess + pending + "未正式发布\r\n";
             }
-            if (getmes2.Trim() != "")
+            if (printing.Trim() != "")
             {
-                mess = mess + getmes2 + "正在打印\r\n";
+                mess = mess + printing + "正在打印\r\n";
             }
             if (mess.Trim() != "")
             {
@@ -624,8 +624,8 @@ namespace renrabex
             {
                 messagebox mg1 = new messagebox("信息", "此病人无病理报告！", 5);
             }
-            string json = "|" + getmes + "|" + getmes1 + "|" + getmes2 + "|";
-            log.WriteMyLog(json);
+            string TS = "|" + printed + "|" + pending + "|" + printing + "|";
+            log.WriteMyLog(TS);
             return;
 
         }

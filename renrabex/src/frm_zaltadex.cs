@@ -239,7 +239,7 @@ namespace renrabex
                             {
                                 // str is overwritten by each download, so a failure is kept in
                                 // xzjg and the check below stops the report if any file failed.
-                                ftp.Download(@"c:\temp\ysbmp", "rpt-szqm/ysbmp/" + dataGridView1.Rows[i].Cells["审核医生"].Value.ToString() + ".bmp", (dataGridView1.Rows[i].Cells["审核医生"].Value.ToString()) + ".bmp", out str);
+                                ftp.Download(@"c:\temp\ysbmp", "rpt-szqm/ysbmp/" + dataGridView1.Rows[i].Cells["审核医生"].Value.ToString() + ".bmp", dataGridView1.Rows[i].Cells["审核医生"].Value.ToString() + ".bmp", out str);
                                 string xzjg = str;
 
                                 string yizhu = dataGridView1.Rows[i].Cells["报告医生"].Value.ToString();
@@ -251,16 +251,16 @@ namespace renrabex
                                     string[] ysnames = yizhu.Split('/');
                                     for (int j = 0; j < ysnames.Length; j++)
                                     {
-                                        if (ysnames[j].ToString() != dataGridView1.Rows[i].Cells["审核医生"].Value.ToString())
+                                        if (ysnames[j] != dataGridView1.Rows[i].Cells["审核医生"].Value.ToString())
                                         {
-                                            ftp.Download(@"c:\temp\ysbmp", "rpt-szqm/ysbmp/" + (ysnames[j].ToString()) + ".bmp", (ysnames[j].ToString()) + ".bmp", out str);
+                                            ftp.Download(@"c:\temp\ysbmp", "rpt-szqm/ysbmp/" + ysnames[j] + ".bmp", ysnames[j] + ".bmp", out str);
                                             if (str == "Error") xzjg = str;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    ftp.Download(@"c:\temp\ysbmp", "rpt-szqm/ysbmp/" + (yizhu.ToString()) + ".bmp", (yizhu.ToString()) + ".bmp", out str);
+                                    ftp.Download(@"c:\temp\ysbmp", "rpt-szqm/ysbmp/" + yizhu + ".bmp", yizhu + ".bmp", out str);
                                     if (str == "Error") xzjg = str;
                                 }
 
@@ -348,15 +348,14 @@ namespace renrabex
         {
             if (e.RowIndex < 0) return;
 
-            // Cells 3, 1 and 14 are 病理号, 报告类型 and 报告序号, because of the checkbox column at index 0.
-            ShowBrxx st = new ShowBrxx(dt1, dt2, dataGridView1.Rows[e.RowIndex].Cells[3].Value.ToString(), dataGridView1.Rows[e.RowIndex].Cells[1].Value.ToString(), dataGridView1.Rows[e.RowIndex].Cells[14].Value.ToString());
+            ShowBrxx st = new ShowBrxx(dt1, dt2, dataGridView1.Rows[e.RowIndex].Cells["病理号"].Value.ToString(), dataGridView1.Rows[e.RowIndex].Cells["报告类型"].Value.ToString(), dataGridView1.Rows[e.RowIndex].Cells["报告序号"].Value.ToString());
             st.ShowDialog();
         }
 
         private void dataGridView1_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
             if (e.RowIndex < 0) return;
-            ShowBrxx st = new ShowBrxx(dt1, dt2, dataGridView1.Rows[e.RowIndex].Cells[3].Value.ToString(), dataGridView1.Rows[e.RowIndex].Cells[1].Value.ToString(), dataGridView1.Rows[e.RowIndex].Cells[14].Value.ToString());
+            ShowBrxx st = new ShowBrxx(dt1, dt2, dataGridView1.Rows[e.RowIndex].Cells["病理号"].Value.ToString(), dataGridView1.Rows[e.RowIndex].Cells["报告类型"].Value.ToString(), dataGridView1.Rows[e.RowIndex].Cells["报告序号"].Value.ToString());
             st.ShowDialog();
         }
 
@@ -422,11 +421,11 @@ namespace renrabex
             try
             {
                 conn.Open();
-                SqlCommand da = new SqlCommand(sqlstr, conn);
-                da.Parameters.AddRange(parameters);
-                int r = da.ExecuteNonQuery();
+                SqlCommand cmd = new SqlCommand(sqlstr, conn);
+                cmd.Parameters.AddRange(parameters);
+                int r = cmd.ExecuteNonQuery();
                 conn.Close();
-                da.Clone();
+                cmd.Clone();
                 return r;
             }
             catch

@@ -50,41 +50,41 @@ namespace renrabex
             else
             {
                 DataTable dt1;
-                string bglb = "";
-                string cg = "";
-                string bc = "";
+                string printed = "";
+                string pending = "";
+                string printing = "";
                
                 log.WriteMyLog(rr.Rows.Count.ToString());
                 
-                string s;
-                string zt;
-                int u;
+                string yl7;
+                string spare5;
+                int bgdy;
                 for (int i = 0; i < rr.Rows.Count; i++)
                 {
                     // Setting fwt=1 in the ini ignores the stored markers, so reports already
                     // printed are checked and printed again.
-                    u = ini.ReadInteger("dybg", "fwt", 0);
+                    bgdy = ini.ReadInteger("dybg", "fwt", 0);
                     // F_YL7 holds the markers this method appends after printing,
                     // "CG,是,<yyyyMMddHHmmss>;" for the main report and "BC<number>,是,<stamp>;" per
                     // supplementary report. It is read once per case, so markers appended later in
                     // this run do not affect this run.
-                    s = rr.Rows[i]["F_YL7"].ToString().Trim();
-                    if (u == 1)
+                    yl7 = rr.Rows[i]["F_YL7"].ToString().Trim();
+                    if (bgdy == 1)
                     {
-                        s = "";
+                        yl7 = "";
                     }
 
-                    if (s.IndexOf("CG") > -1)
+                    if (yl7.IndexOf("CG") > -1)
                     {
-                        if (bglb == "")
+                        if (printed == "")
                         {
-                            bglb = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
+                            printed = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
                         }
                         else
                         {
-                            bglb = bglb + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
+                            printed = printed + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
                         }
-                        log.WriteMyLog(i.ToString() + " 1 " + bglb);
+                        log.WriteMyLog(i.ToString() + " 1 " + printed);
                     }
                     else
                     {
@@ -92,33 +92,33 @@ namespace renrabex
 
                         if (rr.Rows[i]["F_bgzt"].ToString().Trim() != "已审核")
                         {
-                            if (cg == "")
+                            if (pending == "")
                             {
-                                cg = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
+                                pending = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
                             }
                             else
                             {
-                                cg = cg + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
+                                pending = pending + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
                             }
-                            log.WriteMyLog(i.ToString() + " 2 " + cg);
+                            log.WriteMyLog(i.ToString() + " 2 " + pending);
                         }
                         else
                         {
                             DateTime tgsj = odbcsdrq;
-                            zt = rr.Rows[i]["F_spare5"].ToString().Trim();
+                            spare5 = rr.Rows[i]["F_spare5"].ToString().Trim();
                             try
                             {
                                 // Values shorter than 15 characters are cut to their first 10, so
                                 // a date-only value counts from midnight. Anything under 10
                                 // characters throws and reaches the catch.
-                                if (zt.Length < 15)
+                                if (spare5.Length < 15)
                                 {
-                                    zt = zt.Substring(0, 10);
-                                    tgsj = Convert.ToDateTime(zt);
+                                    spare5 = spare5.Substring(0, 10);
+                                    tgsj = Convert.ToDateTime(spare5);
                                 }
                                 else
                                 {
-                                    tgsj = Convert.ToDateTime(zt);
+                                    tgsj = Convert.ToDateTime(spare5);
                                 }
 
                             }
@@ -135,15 +135,15 @@ namespace renrabex
                             int bgsj = ini.ReadInteger("DYBG","bgsj", 60);
                             if (tgsj.AddMinutes(bgsj) > odbcsdrq)
                             {
-                                if (cg == "")
+                                if (pending == "")
                                 {
-                                    cg = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
+                                    pending = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
                                 }
                                 else
                                 {
-                                    cg = cg + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
+                                    pending = pending + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
                                 }
-                                log.WriteMyLog(i.ToString() + " 21 " + cg);
+                                log.WriteMyLog(i.ToString() + " 21 " + pending);
                             }
                             else
                             {
@@ -158,15 +158,15 @@ namespace renrabex
                                 // instead of printing it again.
                                 db1.ExecuteSQL("update T_jcxx set F_yl7=rtrim(F_yl7)+'CG,是,"+sdrq.ToString("yyyyMMddHHmmss")+";' where F_blh='" + rr.Rows[i]["F_blh"].ToString().Trim() + "'");
 
-                                if (bc == "")
+                                if (printing == "")
                                 {
-                                    bc = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
+                                    printing = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
                                 }
                                 else
                                 {
-                                    bc = bc + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
+                                    printing = printing + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + "报告";
                                 }
-                                log.WriteMyLog(i.ToString() + " 3 " + bc);
+                                log.WriteMyLog(i.ToString() + " 3 " + printing);
                             }
                         }
                     }
@@ -177,46 +177,46 @@ namespace renrabex
                     for (int j = 0; j < dt1.Rows.Count; j++)
                     {
                         
-                        if (s.IndexOf("BC" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + ",") > -1)
+                        if (yl7.IndexOf("BC" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + ",") > -1)
                         {
-                            if (bglb == "")
+                            if (printed == "")
                             {
-                                bglb = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
+                                printed = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
                             }
                             else
                             {
-                                bglb = bglb + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
+                                printed = printed + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
                             }
-                            log.WriteMyLog(j.ToString() + " bc " + bglb);
+                            log.WriteMyLog(j.ToString() + " bc " + printed);
                         }
                         else
                         {
                             if (dt1.Rows[j]["F_bc_bgzt"].ToString().Trim() != "已审核")
                             {
-                                if (cg == "")
+                                if (pending == "")
                                 {
-                                    cg = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
+                                    pending = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
                                 }
                                 else
                                 {
-                                    cg = cg + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
+                                    pending = pending + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
                                 }
-                                log.WriteMyLog(j.ToString() + " bc2 " + cg);
+                                log.WriteMyLog(j.ToString() + " bc2 " + pending);
                             }
                             else
                             {
                                 DateTime tgsj = odbcsdrq;
-                                zt = dt1.Rows[j]["F_bc_spare5"].ToString().Trim();
+                                spare5 = dt1.Rows[j]["F_bc_spare5"].ToString().Trim();
                                 try
                                 {
-                                    if (zt.Length < 15)
+                                    if (spare5.Length < 15)
                                     {
-                                        zt = zt.Substring(0, 10);
-                                        tgsj = Convert.ToDateTime(zt);
+                                        spare5 = spare5.Substring(0, 10);
+                                        tgsj = Convert.ToDateTime(spare5);
                                     }
                                     else
                                     {
-                                        tgsj = Convert.ToDateTime(zt);
+                                        tgsj = Convert.ToDateTime(spare5);
                                     }
 
                                 }
@@ -230,15 +230,15 @@ namespace renrabex
                                 int bgsj = ini.ReadInteger("DYBG","bgsj", 60);
                                 if (tgsj.AddMinutes(bgsj) > odbcsdrq)
                                 {
-                                    if (cg == "")
+                                    if (pending == "")
                                     {
-                                        cg = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
+                                        pending = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
                                     }
                                     else
                                     {
-                                        cg = cg + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
+                                        pending = pending + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
                                     }
-                                    log.WriteMyLog(j.ToString() + " bc21 " + cg);
+                                    log.WriteMyLog(j.ToString() + " bc21 " + pending);
                                 }
                                 else
                                 {
@@ -252,15 +252,15 @@ namespace renrabex
 
                                     db1.ExecuteSQL("update T_jcxx set F_yl7=rtrim(F_yl7)+'BC" + dt1.Rows[j]["f_bc_BGXH"].ToString().Trim() + ",是," + sdrq.ToString("yyyyMMddHHmmss") + ";' where F_blh='" + rr.Rows[i]["F_blh"].ToString().Trim() + "'");
 
-                                    if (bc == "")
+                                    if (printing == "")
                                     {
-                                        bc = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
+                                        printing = "病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
                                     }
                                     else
                                     {
-                                        bc = bc + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
+                                        printing = printing + "、病理" + rr.Rows[i]["F_blk"].ToString().Trim() + " 补充" + dt1.Rows[j]["F_bc_bgxh"].ToString().Trim() + "报告";
                                     }
-                                    log.WriteMyLog(j.ToString() + " bc3 " + bc);
+                                    log.WriteMyLog(j.ToString() + " bc3 " + printing);
                                 }
                             }
                         }
@@ -269,7 +269,7 @@ namespace renrabex
                 
                 // This is sent to the HIS as "|collected|pending|printed|", each list joined by 、.
                 // When nothing matched it is "||||".
-                string TS = "|" + bglb + "|" + cg + "|" + bc + "|";
+                string TS = "|" + printed + "|" + pending + "|" + printing + "|";
                 log.WriteMyLog(TS);
 
                 // NUL characters are stripped so they do not end up in the connection string.
@@ -285,7 +285,7 @@ namespace renrabex
                     cmd.Connection = conn;
                     string sql = "";
                     // PRINTTIME is filled only when something was printed in this call.
-                    if (bc == "")
+                    if (printing == "")
                     {
                         sql = "INSERT INTO EXCHANGESTATUS(ANANO,ANANAME,STAYHOSMODEL,PATIENTID,STATUS,RETURNS,CHANGEDATE) values (4,'病理',?,?,1,?,sysdate)";
                     }
