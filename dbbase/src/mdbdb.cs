@@ -22,9 +22,9 @@ namespace dbbase
 		{
 			string sfile=szfile+@"\sz.ini";
 			StringBuilder temp=new StringBuilder(255);
-			int i = GetPrivateProfileString(mdbfile, "Path", "", temp, 255, sfile);
+			GetPrivateProfileString(mdbfile, "Path", "", temp, 255, sfile);
 			string napp=temp.ToString().Trim();
-			i=GetPrivateProfileString(mdbfile, "Name", "", temp, 255, sfile);
+			GetPrivateProfileString(mdbfile, "Name", "", temp, 255, sfile);
 			string nkeyname=temp.ToString().Trim();
 			//文件的绝对路径
 			this.ConnectionString="provider= microsoft.jet.oledb.4.0;Data Source="+napp+nkeyname;

@@ -77,18 +77,17 @@ namespace dbbase
                 {
                     string Ini_dir= System.Windows.Forms.Application .StartupPath+"\\sz.ini";
 
-                    int lt;
                     StringBuilder sb = new StringBuilder (255);
-                    lt= GetPrivateProfileString ("sqlserver","Server","",sb,255,Ini_dir);
+                    GetPrivateProfileString ("sqlserver","Server","",sb,255,Ini_dir);
                     DnsName =sb.ToString().Trim ();
 
-                    lt=GetPrivateProfileString ("sqlserver","DataBase","",sb,255,Ini_dir);
+                    GetPrivateProfileString ("sqlserver","DataBase","",sb,255,Ini_dir);
                     dbname =sb.ToString().Trim ();
 
-                    lt=GetPrivateProfileString ("sqlserver","UserID","",sb,255,Ini_dir);
+                    GetPrivateProfileString ("sqlserver","UserID","",sb,255,Ini_dir);
                     txtUID=sb.ToString().Trim ();
 
-                    lt=GetPrivateProfileString ("sqlserver","PassWord","",sb,255,Ini_dir);
+                    GetPrivateProfileString ("sqlserver","PassWord","",sb,255,Ini_dir);
                     txtPwd =sb.ToString().Trim ().Replace("'","''");
 
                     ConnectionString = "Server='" + DnsName + "';Database='" + dbname + "';Uid='" + txtUID + "';pwd='" + txtPwd + "'";
@@ -98,18 +97,17 @@ namespace dbbase
                     //custom 
                     string Ini_dir= System.Windows.Forms.Application .StartupPath+"\\sz.ini";
 
-                    int lt;
                     StringBuilder sb = new StringBuilder (255);
-                    lt= GetPrivateProfileString (tmpDbid,"Server","",sb,255,Ini_dir);
+                    GetPrivateProfileString (tmpDbid,"Server","",sb,255,Ini_dir);
                     DnsName =sb.ToString().Trim ();
 
-                    lt=GetPrivateProfileString (tmpDbid,"DataBase","",sb,255,Ini_dir);
+                    GetPrivateProfileString (tmpDbid,"DataBase","",sb,255,Ini_dir);
                     dbname =sb.ToString().Trim ();
 
-                    lt=GetPrivateProfileString (tmpDbid,"UserID","",sb,255,Ini_dir);
+                    GetPrivateProfileString (tmpDbid,"UserID","",sb,255,Ini_dir);
                     txtUID=sb.ToString().Trim ();
 
-                    lt=GetPrivateProfileString (tmpDbid,"PassWord","",sb,255,Ini_dir);
+                    GetPrivateProfileString (tmpDbid,"PassWord","",sb,255,Ini_dir);
                     txtPwd =sb.ToString().Trim ().Replace("'","''");
 
                     ConnectionString = "Server='" + DnsName + "';Database='" + dbname + "';Uid='" + txtUID + "';pwd='" + txtPwd + "'";
@@ -120,7 +118,6 @@ namespace dbbase
         protected void Open()   
         {
             bool  Success; 
-            Exception ExceptionCatch; 
             Success = (Connection == null);
             if (Success) 
              { 
@@ -130,8 +127,7 @@ namespace dbbase
                 } 
                 catch (Exception ex)  
                 { 
-                    ExceptionCatch = ex; 
-                    log.WriteMyLog(ExceptionCatch.Message); 
+                    log.WriteMyLog(ex.Message); 
                 } 
               
              } 
@@ -144,8 +140,7 @@ namespace dbbase
                 } 
                 catch (Exception ex) 
                 { 
-                    ExceptionCatch = ex; 
-                    log.WriteMyLog(ExceptionCatch.Message); 
+                    log.WriteMyLog(ex.Message); 
                 } 
              } 
         }   
@@ -245,7 +240,6 @@ namespace dbbase
             }
             catch (Exception ex)
             {
-                ex.ToString();
                 log.WriteMyLog(ex.Message);
             }
             finally
@@ -263,7 +257,6 @@ namespace dbbase
                 SqlCommand  SqlCommandCatch = new SqlCommand();
 
                 SqlTransaction SqlTransCatch = null;  
-                int i = 0; 
                 try
                 {
                     SqlTransCatch = Connection.BeginTransaction();  
@@ -273,7 +266,6 @@ namespace dbbase
                     {
                         SqlCommandCatch.CommandText = SqlString;
                         SqlCommandCatch.ExecuteNonQuery();
-                        i++;
                     }
                     SqlTransCatch.Commit();
                 }  
@@ -300,7 +292,6 @@ namespace dbbase
             try
             {
                 dbconn = new SqlConnection(ConnectionString+";Connect Timeout=1");
-                dbconn.ConnectionTimeout.ToString(); 
                 dbconn.Open();     
                 returnflag =true;
                 }

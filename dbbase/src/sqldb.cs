@@ -15,13 +15,13 @@ namespace dbbase
 		{
 			string sz=szfile+"\\sz.ini";
 			StringBuilder xx=new StringBuilder(255);
-			int outchar=GetPrivateProfileString("sqlserver","Server","",xx,255,sz);
+			GetPrivateProfileString("sqlserver","Server","",xx,255,sz);
 			string server=xx.ToString().Trim();
-			outchar=GetPrivateProfileString("sqlserver","DataBase","",xx,255,sz);
+			GetPrivateProfileString("sqlserver","DataBase","",xx,255,sz);
 			string db=xx.ToString().Trim();
-			outchar=GetPrivateProfileString("sqlserver","UserID","",xx,255,sz);
+			GetPrivateProfileString("sqlserver","UserID","",xx,255,sz);
 			string uid=xx.ToString().Trim();
-			outchar=GetPrivateProfileString("sqlserver","PassWord","",xx,255,sz);
+			GetPrivateProfileString("sqlserver","PassWord","",xx,255,sz);
 			string pwd=xx.ToString().Trim();
 			this.ConnectionString="Server='"+server+"';Database='"+db+"';Uid='"+uid+"';pwd='"+pwd.Replace("'","''")+"'";
 		}
@@ -30,13 +30,13 @@ namespace dbbase
 		{
 			string sz=szfile+"\\sz.ini";
 			StringBuilder xx=new StringBuilder(255);
-			int outchar=GetPrivateProfileString(sqlserver,"Server","",xx,255,sz);
+			GetPrivateProfileString(sqlserver,"Server","",xx,255,sz);
 			string server=xx.ToString().Trim();
-			outchar=GetPrivateProfileString(sqlserver,"DataBase","",xx,255,sz);
+			GetPrivateProfileString(sqlserver,"DataBase","",xx,255,sz);
 			string db=xx.ToString().Trim();
-			outchar=GetPrivateProfileString(sqlserver,"UserID","",xx,255,sz);
+			GetPrivateProfileString(sqlserver,"UserID","",xx,255,sz);
 			string uid=xx.ToString().Trim();
-			outchar=GetPrivateProfileString(sqlserver,"PassWord","",xx,255,sz);
+			GetPrivateProfileString(sqlserver,"PassWord","",xx,255,sz);
 			string pwd=xx.ToString().Trim();
 			this.ConnectionString="Server='"+server+"';Database='"+db+"';Uid='"+uid+"';pwd='"+pwd.Replace("'","''")+"'";
 		}
@@ -202,7 +202,6 @@ namespace dbbase
 			}
 			catch(Exception e)
 			{
-				e.ToString();
 				log.WriteMyLog(e.Message);
 			}
 			finally
@@ -226,7 +225,6 @@ namespace dbbase
 
 			SqlCommand cmdExecute =new SqlCommand();
 			SqlTransaction sqltran=null;
-			int k=0;
 			try
 			{			
 				sqltran=Connection.BeginTransaction();
@@ -236,7 +234,6 @@ namespace dbbase
 				{
 					cmdExecute.CommandText=szsql;
 					cmdExecute.ExecuteNonQuery();
-					k++;
 				}
 				sqltran.Commit();
 			}
@@ -263,7 +260,6 @@ namespace dbbase
 			try
 			{
 				dbconn=new SqlConnection(ConnectionString+";Connect Timeout=1");
-				dbconn.ConnectionTimeout.ToString();
 				dbconn.Open();
 				flag=true;
 			}
