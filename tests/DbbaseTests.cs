@@ -39,23 +39,23 @@ public class DbbaseTests
         sqldb db = new sqldb(Dir);
         string[] names = { "F_SZZ" };
         string[] values = { "甲'乙" };
-        Assert.True(db.insertsql("T_SZ", ref names, ref values, "F_XL", "L1"));
-        Assert.Equal("甲'乙", db.GetDataTable("select F_SZZ from T_SZ where F_XL='L1'", "t").Rows[0][0]);
+        Assert.True(db.insertsql("T_SZ", ref names, ref values, "F_XL", "T1"));
+        Assert.Equal("甲'乙", db.GetDataTable("select F_SZZ from T_SZ where F_XL='T1'", "t").Rows[0][0]);
         values[0] = "丙";
-        Assert.True(db.updatesql("T_SZ", ref names, ref values, "F_XL='L1'"));
-        Assert.Equal("丙", db.GetDataSet("select F_SZZ from T_SZ where F_XL='L1'", "t").Tables["t"].Rows[0][0]);
-        Assert.True(db.deletesql("T_SZ", "F_XL", "L1"));
-        Assert.Equal(0, db.GetDataTable("select F_SZZ from T_SZ where F_XL='L1'", "t").Rows.Count);
+        Assert.True(db.updatesql("T_SZ", ref names, ref values, "F_XL='T1'"));
+        Assert.Equal("丙", db.GetDataSet("select F_SZZ from T_SZ where F_XL='T1'", "t").Tables["t"].Rows[0][0]);
+        Assert.True(db.deletesql("T_SZ", "F_XL", "T1"));
+        Assert.Equal(0, db.GetDataTable("select F_SZZ from T_SZ where F_XL='T1'", "t").Rows.Count);
     }
 
     [Fact]
     public void SeveralStatementsRollBackTogetherWhenOneFails()
     {
         sqldb db = new sqldb(Dir);
-        Assert.False(db.ExecuteSQL(new[] { "insert into T_SZ (F_XL,F_SZZ) values ('L2','x')", "insert into nosuch values (1)" }));
-        Assert.Equal(0, db.GetDataTable("select * from T_SZ where F_XL='L2'", "t").Rows.Count);
-        Assert.True(db.ExecuteSQL(new[] { "insert into T_SZ (F_XL,F_SZZ) values ('L3','x')", "update T_SZ set F_SZZ='y' where F_XL='L3'" }));
-        Assert.Equal("y", db.GetDataTable("select F_SZZ from T_SZ where F_XL='L3'", "t").Rows[0][0]);
+        Assert.False(db.ExecuteSQL(new[] { "insert into T_SZ (F_XL,F_SZZ) values ('T2','x')", "insert into nosuch values (1)" }));
+        Assert.Equal(0, db.GetDataTable("select * from T_SZ where F_XL='T2'", "t").Rows.Count);
+        Assert.True(db.ExecuteSQL(new[] { "insert into T_SZ (F_XL,F_SZZ) values ('T3','x')", "update T_SZ set F_SZZ='y' where F_XL='T3'" }));
+        Assert.Equal("y", db.GetDataTable("select F_SZZ from T_SZ where F_XL='T3'", "t").Rows[0][0]);
     }
 
     [Fact]
@@ -63,8 +63,8 @@ public class DbbaseTests
     {
         sqldb db = new sqldb(Dir);
         byte[] image = { 0, 1, 2, 255 };
-        Assert.Equal(1, db.ExecuteSQL("insert into T_SZ (F_XL,F_SZZ) values ('L4',@img)", "@img", image));
-        SqlDataReader reader = db.GetDataReader("select F_SZZ from T_SZ where F_XL='L4'");
+        Assert.Equal(1, db.ExecuteSQL("insert into T_SZ (F_XL,F_SZZ) values ('T4',@img)", "@img", image));
+        SqlDataReader reader = db.GetDataReader("select F_SZZ from T_SZ where F_XL='T4'");
         Assert.True(reader.Read());
         Assert.Equal(image, (byte[])reader[0]);
         reader.Close();
