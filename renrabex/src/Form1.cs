@@ -420,7 +420,7 @@ namespace renrabex
                 da.Dispose();
                 return dt1;
             }
-            catch (Exception ee)
+            catch (Exception)
             {
                 sqlconn.Close();
                 log.WriteMyLog("数据库连接失败");
@@ -449,7 +449,7 @@ namespace renrabex
                 cmd.Clone();
                 return ii;
             }
-            catch (Exception ee)
+            catch (Exception)
             {
                 sqlconn.Close();
                 log.WriteMyLog("数据库连接失败");
